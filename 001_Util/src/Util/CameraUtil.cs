@@ -1,0 +1,9 @@
+namespace PF.Util
+{
+    public class CameraUtil
+    {
+        public CameraUtil()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace HimaPokeUpdate.Util
+{
+    /// <summary>
+    /// スタックフレームから呼び出し元を取得するメソッドに付与する属性です。
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true, Inherited = false)]
+    internal sealed class DynamicSecurityMethodAttribute : Attribute
+    {
+    }
+}
