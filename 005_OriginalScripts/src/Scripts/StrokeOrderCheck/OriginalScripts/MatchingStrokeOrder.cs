@@ -18,6 +18,16 @@ enum Direction : sbyte
     LOWER_LEFT = -3
 };
 
+// お手本ファイル(TEHON7)の1列目: 点の状態
+enum STROKE_POINT_STATE
+{
+    START_POINT = 0,
+    ON_WAY = 1,
+    STOP_POINT = 2,
+    STARTSTOP_POINT = 3,
+    SINGLE = 4
+};
+
 namespace StrokeOrderCheck
 {
     public class MatchingStrokeOrder

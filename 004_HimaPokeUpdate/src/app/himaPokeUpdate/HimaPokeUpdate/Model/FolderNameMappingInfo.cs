@@ -2,7 +2,7 @@ using System;
 
 using System.Runtime.Serialization;
 
-namespace HimaPokeUpdate.Model
+namespace PF.Model
 {
     /// <summary>
     /// フォルダ名マッピングのデータをまとめたクラスです。

@@ -2,7 +2,7 @@ using System;
 
 using System.Xml.Serialization;
 
-namespace HimaPokeUpdate.Model
+namespace PF.Model
 {
     /// <summary>
     /// Platformの設定情報をまとめたクラスです。

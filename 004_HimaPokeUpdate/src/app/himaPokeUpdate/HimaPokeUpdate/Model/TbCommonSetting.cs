@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace HimaPokeUpdate.Model
+namespace PF.Model
 {
     /// <summary>
     /// 共通設定テーブル情報のデータをまとめたクラスです。

@@ -15,10 +15,10 @@ using System.Diagnostics;
 using System.Security.Principal;
 using System.ComponentModel;
 using System.Reflection;
-using HimaPokeUpdate.Model;
-using HimaPokeUpdate.Util;
+using PF.Model;
+using PF.Util;
 
-namespace HimaPokeUpdate.Util
+namespace PF.Util
 {
 
     public class CommonUtil
@@ -186,15 +186,15 @@ namespace HimaPokeUpdate.Util
         */
         public static string GetDBPath(string appDataPath)
         {
-            return CommonUtil.GetFullPathForPF(Path.Combine(appDataPath, @"Database\dorsalioCore.db"));
+            return CommonUtil.GetFullPathForPF(Path.Combine(appDataPath, @"Database\kbnCore.db"));
         }
         public static string GetHistoryDBPath(string appDataPath)
         {
-            return CommonUtil.GetFullPathForPF(Path.Combine(appDataPath, @"Database\dorsalioHistory.db"));
+            return CommonUtil.GetFullPathForPF(Path.Combine(appDataPath, @"Database\kbnHistory.db"));
         }
         public static string GetLocalVersionDBPath(string appDataPath)
         {
-            return CommonUtil.GetFullPathForPF(Path.Combine(appDataPath, @"Database\dorsalioLocalVersion.db"));
+            return CommonUtil.GetFullPathForPF(Path.Combine(appDataPath, @"Database\kbnLocalVersion.db"));
         }
 
         /// <summary>
@@ -361,7 +361,7 @@ namespace HimaPokeUpdate.Util
         {
             try
             {
-                DbConnection connVersion = DBUtil.OpenDb(CommonUtil.GetFullPathForPF("..\\..\\DataBase\\dorsalioVersion_2020.db"));
+                DbConnection connVersion = DBUtil.OpenDb(CommonUtil.GetFullPathForPF("..\\..\\Database\\kbnVersion.db"));
                 List<VersionInfo> versionInfoLst = GetVersionInfoFromDB(connVersion, pfPath);
                 DBUtil.CloseDb(connVersion);
                 return versionInfoLst;
@@ -422,7 +422,7 @@ namespace HimaPokeUpdate.Util
             sql.AppendLine(" ,use_place_type");           //利用場所モード
             sql.AppendLine(" ,nendo");                    // 年度
             sql.AppendLine(" FROM t_common_setting");
-            DbConnection conn = SQLiteAccessor.GetInstance().OpenDb(GetDBPath(pfPath), "DB_PASSWORD_PLACEHOLDER");//スキーマバージョンアップ時にconn.scema.versionがなくなる対策
+            DbConnection conn = SQLiteAccessor.GetInstance().OpenDb(GetDBPath(pfPath), "<DB_PASSWORD>");//スキーマバージョンアップ時にconn.scema.versionがなくなる対策
             string dbRes = DBUtil.ExecuteQuery(conn, sql.ToString());
             return CommonUtil.ConvertJson2EntityList<CommonInfo>(dbRes)[0];
         }

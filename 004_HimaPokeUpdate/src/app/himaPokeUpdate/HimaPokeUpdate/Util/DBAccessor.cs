@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 
-namespace HimaPokeUpdate.Util
+namespace PF.Util
 {
     public abstract class DBAccessor
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 
-namespace HimaPokeUpdate.Util
+namespace PF.Util
 {
     public static class DBUtil
     {

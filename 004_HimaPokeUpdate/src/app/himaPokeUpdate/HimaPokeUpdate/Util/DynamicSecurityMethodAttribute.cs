@@ -1,6 +1,6 @@
 using System;
 
-namespace HimaPokeUpdate.Util
+namespace PF.Util
 {
     /// <summary>
     /// スタックフレームから呼び出し元を取得するメソッドに付与する属性です。

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Text;
 using log4net;
 
-namespace HimaPokeUpdate.Util
+namespace PF.Util
 {
     /// <summary>
     /// ロガーの実装クラスです。

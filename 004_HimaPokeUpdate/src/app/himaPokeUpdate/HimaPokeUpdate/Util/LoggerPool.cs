@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using log4net;
 
-namespace HimaPokeUpdate.Util
+namespace PF.Util
 {
     /// <summary>
     /// 各タグで使用する共通処理のクラスです。

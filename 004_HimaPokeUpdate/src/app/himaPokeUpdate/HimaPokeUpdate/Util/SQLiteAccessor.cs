@@ -9,7 +9,7 @@ using System.Security.Permissions;
 using System.Runtime.Serialization.Json;
 using System.Xml;
 
-namespace HimaPokeUpdate.Util
+namespace PF.Util
 {
     public class SQLiteAccessor : DBAccessor
     {
@@ -33,7 +33,7 @@ namespace HimaPokeUpdate.Util
         /// <returns>DBConnection</returns>
         public override DbConnection OpenDb(string dbPath)
         {
-            DbConnection conn = new SQLiteConnection(("Data Source =" + dbPath + "").Replace("file:///", "").Replace("/", @"\"));
+            DbConnection conn = new SQLiteConnection(("Data Source =" + dbPath + "").Replace("file:///", "").Replace("/", @"\").Replace('\\', Path.DirectorySeparatorChar));
             conn.Open();
 
             return conn;
@@ -47,7 +47,7 @@ namespace HimaPokeUpdate.Util
         /// <returns>DBConnection</returns>
         public override DbConnection OpenDb(string dbPath, string decrpytPassword)
         {
-            DbConnection conn = new SQLiteConnection(("Data Source =" + dbPath + ";password=" + decrpytPassword).Replace("file:///", "").Replace("/", @"\"));
+            DbConnection conn = new SQLiteConnection(("Data Source =" + dbPath + ";password=" + decrpytPassword).Replace("file:///", "").Replace("/", @"\").Replace('\\', Path.DirectorySeparatorChar));
             conn.Open();
 
             return conn;

@@ -1,0 +1,35 @@
+using System.IO;
+
+namespace HimaPoke.Tests
+{
+    /// <summary>
+    /// テストが使うリポジトリとビルド済みPFROOT(dist/)の場所。
+    /// </summary>
+    internal static class TestPaths
+    {
+        public static string RepoRoot
+        {
+            get
+            {
+                var dir = new DirectoryInfo(System.AppDomain.CurrentDomain.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "Directory.Build.props")))
+                {
+                    dir = dir.Parent;
+                }
+                return dir.FullName;
+            }
+        }
+
+        public static string PFRoot
+        {
+            get { return Path.Combine(RepoRoot, "dist"); }
+        }
+
+        public static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "himapoke-test-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+}
