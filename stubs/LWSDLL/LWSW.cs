@@ -225,10 +225,11 @@ namespace LWSDLL
             return Math.Max(0, 100 - GetScoreDetail().Sum(d => d.Score));
         }
 
-        /// <summary>評価状態(合格点未満で bExclamation)</summary>
+        /// <summary>評価状態(合格点未満、または書き順がお手本と違う時 bExclamation)</summary>
         public EvaluatedState GetEvaluatedState()
         {
-            return GetScore() < scoreTh ? EvaluatedState.bExclamation : EvaluatedState.bCircle;
+            var r = StrokeOrderResult();
+            return GetScore() < scoreTh || r.Where((t, i) => t != i).Any() ? EvaluatedState.bExclamation : EvaluatedState.bCircle;
         }
 
         /// <summary>

@@ -359,7 +359,9 @@ namespace PF.Util
                                 }
                                 byte[] imageData = CommonUtil.ConvertFromBase64String(base64StringBuild.ToString());
                                 var img = Image.FromStream(new MemoryStream(imageData, 0, imageData.Length), true);
-                                var xFrame = PdfSharp.Drawing.XImage.FromGdiPlusImage(img);
+                                var imgStream = new MemoryStream();
+                                img.Save(imgStream, ImageFormat.Png);
+                                var xFrame = PdfSharp.Drawing.XImage.FromStream(imgStream);
                                 using (var xgr = PdfSharp.Drawing.XGraphics.FromPdfPage(page))
                                 {
                                     xgr.DrawImage(xFrame, int.Parse(param.MarginLeft), int.Parse(param.MarginTop), page.Width, page.Height);

@@ -5,9 +5,9 @@ using System.Drawing.Printing;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using LORVINOR.Util;
+using PF.Util;
 
-namespace LORVINOR.CustomControl {
+namespace PF.CustomControl {
     /// <summary>
     /// 印刷プレビュー機能。
     /// </summary>
@@ -392,6 +392,8 @@ namespace LORVINOR.CustomControl {
 
             // デフォルトの印刷ボタンを再度描画(イベント再登録のため)
             ToolStrip tools = this.Controls[this.Controls.Count - 1] as ToolStrip;
+            // Mono の PrintPreviewDialog は ToolStrip ではなく ToolBar を持つため、それを非表示にする
+            if (tools == null) { foreach (Control control in this.Controls) { if (control is ToolBar) control.Visible = false; } } else {
             ToolStripButton printDocumentButton = new ToolStripButton();
             ToolStripSeparator printDocumentSeparator = new ToolStripSeparator();
             printDocumentButton.Image = tools.Items[0].Image.Clone() as Image;
@@ -402,6 +404,7 @@ namespace LORVINOR.CustomControl {
             tools.Items.Insert(1, printDocumentSeparator);
             // ツールバーそのものを非表示にする
             tools.Visible = false;
+            }
 
             PrintDocument printDocument = new PrintDocument();
             var printerName = printDocument.PrinterSettings.PrinterName;
@@ -735,7 +738,7 @@ namespace LORVINOR.CustomControl {
             return Path.GetFileNameWithoutExtension(imageFileName) + scale + Path.GetExtension(imageFileName);
         }
 
-        private LORVINOR.Util.CommonUtil.ScreenResolution sceenResolution;
+        private PF.Util.CommonUtil.ScreenResolution sceenResolution;
         private int totalPageCount;
         private PictureBox pageButtonDown;
         private PictureBox pageButtonUp;
@@ -866,7 +869,7 @@ namespace LORVINOR.CustomControl {
             // 
             // pbCancel
             // 
-            this.pbCancel.Image = global::LORVINOR.Properties.Resources.btn_cancel;
+            this.pbCancel.Image = global::PF.Properties.Resources.btn_cancel;
             this.pbCancel.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.pbCancel.Location = new System.Drawing.Point(16, 486);
             this.pbCancel.Margin = new System.Windows.Forms.Padding(3, 3, 3, 16);
@@ -881,7 +884,7 @@ namespace LORVINOR.CustomControl {
             // 
             // pbPrint
             // 
-            this.pbPrint.Image = global::LORVINOR.Properties.Resources.btn_print;
+            this.pbPrint.Image = global::PF.Properties.Resources.btn_print;
             this.pbPrint.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.pbPrint.Location = new System.Drawing.Point(16, 422);
             this.pbPrint.Margin = new System.Windows.Forms.Padding(3, 3, 3, 16);
@@ -911,7 +914,7 @@ namespace LORVINOR.CustomControl {
             // 
             // picButtonMinus
             // 
-            this.picButtonMinus.Image = global::LORVINOR.Properties.Resources.btn_zoom_dec;
+            this.picButtonMinus.Image = global::PF.Properties.Resources.btn_zoom_dec;
             this.picButtonMinus.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.picButtonMinus.Location = new System.Drawing.Point(148, 187);
             this.picButtonMinus.Margin = new System.Windows.Forms.Padding(0);
@@ -926,7 +929,7 @@ namespace LORVINOR.CustomControl {
             // 
             // picButtonPlus
             // 
-            this.picButtonPlus.Image = global::LORVINOR.Properties.Resources.btn_zoom_inc;
+            this.picButtonPlus.Image = global::PF.Properties.Resources.btn_zoom_inc;
             this.picButtonPlus.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.picButtonPlus.Location = new System.Drawing.Point(99, 187);
             this.picButtonPlus.Margin = new System.Windows.Forms.Padding(0, 0, 1, 0);
@@ -941,7 +944,7 @@ namespace LORVINOR.CustomControl {
             // 
             // pbTitle
             // 
-            this.pbTitle.Image = global::LORVINOR.Properties.Resources.img_preview_title;
+            this.pbTitle.Image = global::PF.Properties.Resources.img_preview_title;
             this.pbTitle.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.pbTitle.Location = new System.Drawing.Point(16, 21);
             this.pbTitle.Margin = new System.Windows.Forms.Padding(3, 3, 3, 16);
@@ -1056,7 +1059,7 @@ namespace LORVINOR.CustomControl {
             // 
             // pageButtonDown
             // 
-            this.pageButtonDown.Image = global::LORVINOR.Properties.Resources.btn_page_prev;
+            this.pageButtonDown.Image = global::PF.Properties.Resources.btn_page_prev;
             this.pageButtonDown.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.pageButtonDown.Location = new System.Drawing.Point(533, 112);
             this.pageButtonDown.Margin = new System.Windows.Forms.Padding(0);
@@ -1069,7 +1072,7 @@ namespace LORVINOR.CustomControl {
             // 
             // pageButtonUp
             // 
-            this.pageButtonUp.Image = global::LORVINOR.Properties.Resources.btn_page_next;
+            this.pageButtonUp.Image = global::PF.Properties.Resources.btn_page_next;
             this.pageButtonUp.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.pageButtonUp.Location = new System.Drawing.Point(533, 155);
             this.pageButtonUp.Margin = new System.Windows.Forms.Padding(0, 0, 1, 0);
@@ -1082,7 +1085,7 @@ namespace LORVINOR.CustomControl {
             // 
             // pbPageCount
             // 
-            this.pbPageCount.Image = global::LORVINOR.Properties.Resources.img_page_bg;
+            this.pbPageCount.Image = global::PF.Properties.Resources.img_page_bg;
             this.pbPageCount.ImeMode = System.Windows.Forms.ImeMode.NoControl;
             this.pbPageCount.Location = new System.Drawing.Point(492, 214);
             this.pbPageCount.Margin = new System.Windows.Forms.Padding(0, 0, 1, 0);

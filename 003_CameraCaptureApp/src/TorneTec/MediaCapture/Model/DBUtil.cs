@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Data.Common;
+using PF.Util;
 
 namespace TorneTec.Model
 {

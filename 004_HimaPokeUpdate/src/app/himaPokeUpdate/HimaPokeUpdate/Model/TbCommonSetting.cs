@@ -110,5 +110,28 @@ namespace PF.Model
         /// </summary>
         [DataMember(Name = "nendo")]
         public String Nendo { get; set; }
+
+        /// <summary>
+        /// インストールキー
+        /// </summary>
+        [DataMember(Name = "install_key")]
+        public String InstallKey { get; set; }
+
+        /// <summary>
+        /// ひまわり先生のインストールパス
+        /// </summary>
+        [DataMember(Name = "pelbenia_sensei_install_path")]
+        public String PelbeniaSenseiInstallPath { get; set; }
+
+        /// <summary>
+        /// 年次更新通知ファイルのバージョン
+        /// </summary>
+        [DataMember(Name = "yearly_update_notification_version")]
+        public String YearlyUpdateNotificationVersion { get; set; }
+
+        /// <summary>
+        /// オンラインモードかどうか(DB項目ではない)
+        /// </summary>
+        public bool isOnline { get; set; }
     }
 }

@@ -1,0 +1,81 @@
+extern alias updater;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+using DBUtil = updater::PF.Util.DBUtil;
+
+namespace HimaPoke.Tests
+{
+    /// <summary>
+    /// Updater(HimaPokeUpdate.exe)をビューアーと同じく別プロセスで起動し、終了コードと登録行を確かめる。
+    /// </summary>
+    public class UpdaterTest
+    {
+        /// <summary>ビルド済みPFROOTのDBを複製したAppDataを作る。</summary>
+        private static string CopyAppData()
+        {
+            string appData = TestPaths.TempDir();
+            Directory.CreateDirectory(Path.Combine(appData, "Database"));
+            Directory.CreateDirectory(Path.Combine(appData, "tmp"));
+            foreach (string name in new[] { "kbnCore.db", "kbnLocalVersion.db" })
+            {
+                File.Copy(Path.Combine(TestPaths.PFRoot, "Database", name), Path.Combine(appData, "Database", name));
+            }
+            return appData;
+        }
+
+        private static int RunUpdater(string appData)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(TestPaths.PFRoot, "bin", "updater", "HimaPokeUpdate.exe") + "\" \"" + appData + "\"")
+            {
+                UseShellExecute = false,
+            };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process process = Process.Start(info))
+            {
+                process.WaitForExit();
+                Assert.Equal(process.ExitCode.ToString(), File.ReadAllText(Path.Combine(appData, "tmp", "HimaPokeUpdateResult.txt")));
+                return process.ExitCode;
+            }
+        }
+
+        private static string LocalVersions(string appData)
+        {
+            DbConnection conn = DBUtil.OpenDb(Path.Combine(appData, "Database", "kbnLocalVersion.db"), 1);
+            string json = DBUtil.ExecuteQuery(conn, "SELECT content_id, version FROM t_version WHERE nendo = 2020 ORDER BY id");
+            DBUtil.CloseDb(conn);
+            return json;
+        }
+
+        [Fact]
+        public void RegistersTheYearsVersionRowsOnce()
+        {
+            string appData = CopyAppData();
+            Assert.Equal(0, RunUpdater(appData));
+            string rows = LocalVersions(appData);
+            foreach (string contentId in new[] { "digitoku", "dikytoku", "digihor2", "dikyho" })
+            {
+                Assert.Contains("{\"content_id\":\"" + contentId + "\",\"version\":\"20.0.0\"}", rows);
+            }
+            Assert.DoesNotContain("digikan", rows);
+
+            // 2回目は登録済みのため登録対象なし
+            Assert.Equal(1, RunUpdater(appData));
+            Assert.Equal(rows, LocalVersions(appData));
+        }
+
+        [Fact]
+        public void NoRowsForTheCoreDatabasesNendoIsReported()
+        {
+            string appData = CopyAppData();
+            DbConnection core = DBUtil.OpenDb(Path.Combine(appData, "Database", "kbnCore.db"), 1, "<DB_PASSWORD>");
+            DBUtil.ExecuteNonQuery(core, "UPDATE t_common_setting SET nendo = '2019'", new List<DbParameter>());
+            DBUtil.CloseDb(core);
+
+            Assert.Equal(1, RunUpdater(appData));
+            Assert.Equal("", LocalVersions(appData));
+        }
+    }
+}
