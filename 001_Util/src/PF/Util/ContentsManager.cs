@@ -240,7 +240,7 @@ namespace PF.Util
                             // ダウンロード
                             string zipPath = Path.Combine(CommonUtil.GetAppDataDefaultUser(), "tmp2", Path.GetFileName(di.DownloadZipPath));
                             isSuccess = DownloadFile(di.DownloadZipPath, zipPath, true, percent =>
-                                new JavaScriptHelper(wb).InvokeScript("pfContentDownloadProgress", current.ContentId, current.SubContentId, percent));
+                                ReportToPage(wb, "pfContentDownloadProgress", current.ContentId, current.SubContentId, percent));
 
                             // 展開・登録
                             if (isSuccess)
@@ -388,7 +388,25 @@ namespace PF.Util
         private void ReportEnd(WebBrowser wb, bool isSuccess, string contentId, string grade)
         {
             logger.Info(string.Format("インストール終了 コンテンツID:{0} 学年:{1} 結果:{2} キャンセル:{3}", contentId, grade, isSuccess, isCancel));
-            new JavaScriptHelper(wb).InvokeScript("pfContentDownloadCallback", isSuccess && !isCancel, isCancel, contentId, grade);
+            ReportToPage(wb, "pfContentDownloadCallback", isSuccess && !isCancel, isCancel, contentId, grade);
+        }
+
+        /// <summary>
+        /// 画面に通知する(通知に失敗しても処理は続ける)
+        /// </summary>
+        /// <param name="wb">通知先のブラウザ</param>
+        /// <param name="functionName">JavaScriptの関数名</param>
+        /// <param name="args">引数</param>
+        private void ReportToPage(WebBrowser wb, string functionName, params object[] args)
+        {
+            try
+            {
+                new JavaScriptHelper(wb).InvokeScript(functionName, args);
+            }
+            catch (Exception ex)
+            {
+                logger.Warn(string.Format("画面への通知に失敗しました。{0} {1}", functionName, ex.Message));
+            }
         }
 
         #endregion
@@ -1061,7 +1079,7 @@ namespace PF.Util
 
                 bool isOnline = NetworkInterface.GetIsNetworkAvailable();
                 logger.Info(string.Format("ネットワーク接続:{0}", isOnline));
-                new JavaScriptHelper(wbb).InvokeScript("pfNetworkMonitoringCallback", isOnline);
+                ReportToPage(wbb, "pfNetworkMonitoringCallback", isOnline);
             }
             catch (Exception ex)
             {
