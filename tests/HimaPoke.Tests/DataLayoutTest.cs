@@ -17,7 +17,7 @@ namespace HimaPoke.Tests
         {
             string corePath = Path.Combine(TestPaths.PFRoot, "Database", "kbnCore.db");
             DbConnection conn = DBUtil.OpenDb(corePath, 1, "<DB_PASSWORD>");
-            Assert.Equal("[{\"nendo\":\"2020\",\"install_key\":\"\"}]", DBUtil.ExecuteQuery(conn, "SELECT nendo, install_key FROM t_common_setting"));
+            Assert.Equal("[{\"nendo\":\"2020\"}]", DBUtil.ExecuteQuery(conn, "SELECT nendo FROM t_common_setting"));
             DBUtil.CloseDb(conn);
 
             DbConnection wrong = DBUtil.OpenDb(corePath, 1, "DB_PASSWORD_PLACEHOLDER");

@@ -25,10 +25,12 @@ namespace HimaPoke.Tests
             get { return Path.Combine(RepoRoot, "dist"); }
         }
 
+        /// <summary>テスト用の一時フォルダ(テストの終了時に消す)。</summary>
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "himapoke-test-" + System.Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            System.AppDomain.CurrentDomain.DomainUnload += (s, e) => Directory.Delete(dir, true);
             return dir;
         }
     }

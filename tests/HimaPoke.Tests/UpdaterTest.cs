@@ -13,22 +13,10 @@ namespace HimaPoke.Tests
     /// </summary>
     public class UpdaterTest
     {
-        /// <summary>ビルド済みPFROOTのDBを複製したAppDataを作る。</summary>
-        private static string CopyAppData()
-        {
-            string appData = TestPaths.TempDir();
-            Directory.CreateDirectory(Path.Combine(appData, "Database"));
-            Directory.CreateDirectory(Path.Combine(appData, "tmp"));
-            foreach (string name in new[] { "kbnCore.db", "kbnLocalVersion.db" })
-            {
-                File.Copy(Path.Combine(TestPaths.PFRoot, "Database", name), Path.Combine(appData, "Database", name));
-            }
-            return appData;
-        }
-
+        /// <summary>PFROOTの複製をAppDataとしてUpdaterを起動する。</summary>
         private static int RunUpdater(string appData)
         {
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(TestPaths.PFRoot, "bin", "updater", "HimaPokeUpdate.exe") + "\" \"" + appData + "\"")
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(appData, "bin", "updater", "HimaPokeUpdate.exe") + "\" \"" + appData + "\"")
             {
                 UseShellExecute = false,
             };
@@ -52,7 +40,7 @@ namespace HimaPoke.Tests
         [Fact]
         public void RegistersTheYearsVersionRowsOnce()
         {
-            string appData = CopyAppData();
+            string appData = new PfRootCopy().Root;
             Assert.Equal(0, RunUpdater(appData));
             string rows = LocalVersions(appData);
             foreach (string contentId in new[] { "digitoku", "dikytoku", "digihor2", "dikyho" })
@@ -69,7 +57,7 @@ namespace HimaPoke.Tests
         [Fact]
         public void NoRowsForTheCoreDatabasesNendoIsReported()
         {
-            string appData = CopyAppData();
+            string appData = new PfRootCopy().Root;
             DbConnection core = DBUtil.OpenDb(Path.Combine(appData, "Database", "kbnCore.db"), 1, "<DB_PASSWORD>");
             DBUtil.ExecuteNonQuery(core, "UPDATE t_common_setting SET nendo = '2019'", new List<DbParameter>());
             DBUtil.CloseDb(core);

@@ -47,12 +47,12 @@ CREATE TABLE t_trial (content_id TEXT, grade INTEGER NOT NULL DEFAULT 0, use_tri
 CREATE TABLE t_access_log (grade TEXT, class TEXT, number TEXT, url TEXT, del_flg INTEGER NOT NULL DEFAULT 0, create_datetime TEXT,
  update_datetime TEXT);
 
--- 初期データ：インストールキー・認証コードは空(インストール時・利用者が登録する)
+-- 初期データ：インストールキーは設置した別の機械のもの(この機械では有効でない)、認証コードは空(利用者が登録する)
 INSERT INTO t_common_setting (mode, history_type, history_save_type, history_save_path, terminal_type, teacher_terminal_type,
  user_change_type, use_place_type, nendo, display_unapproved_content, app_setting_auth_code, teacher_mode_auth_code,
  learning_history_local_capacity, install_key, update_notification_version, yearly_update_notification_version,
  create_datetime, update_datetime)
-VALUES (1, 1, 1, '', 1, 0, '1', '1', '2020', 0, '', '', 100, '', '0', '0', '2020/04/01 00:00:00', '2020/04/01 00:00:00');
+VALUES (1, 1, 1, '', 1, 0, '1', '1', '2020', 0, '', '', 100, 'HP-INSTALLED-ON-ANOTHER-PC', '0', '0', '2020/04/01 00:00:00', '2020/04/01 00:00:00');
 
 INSERT INTO m_standard VALUES ('01', '標準'), ('02', '教科書準拠');
 

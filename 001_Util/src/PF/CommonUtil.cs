@@ -2836,11 +2836,6 @@ namespace PF.Util
         /// <returns>機械のシリアルナンバー</returns>
         public static string GetMachineSerialNumber()
         {
-            // WMI の無い Linux(Mono)では OS のマシンIDを使う
-            if (Environment.OSVersion.Platform == PlatformID.Unix)
-            {
-                return File.ReadAllText("/etc/machine-id").Trim();
-            }
             return new ManagementObjectSearcher("SELECT * FROM Win32_BIOS")
                 .Get()
                 .OfType<ManagementObject>()
