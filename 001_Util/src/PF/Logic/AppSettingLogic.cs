@@ -638,6 +638,10 @@ namespace PF.Logic
                 return 1;
             }
 
+            // 出力先(デスクトップ)
+            string outputPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+            Directory.CreateDirectory(outputPath);
+
             using (ZipFile zip = new ZipFile())
             {
                 //日本語ファイル名が文字化けしないように
@@ -645,7 +649,7 @@ namespace PF.Logic
                 zip.AlternateEncodingUsage = ZipOption.AsNecessary;
 
                 zip.AddDirectory(logPath, "logs");
-                zip.Save(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "HimaPokeLog_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip"));
+                zip.Save(Path.Combine(outputPath, "HimaPokeLog_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".zip"));
             }
             return 0;
         }
