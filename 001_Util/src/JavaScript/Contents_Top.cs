@@ -189,6 +189,144 @@ namespace PF.Util
         }
         #endregion
 
+        #region 採点クリーン：初期化処理を行う
+        /// <summary>
+        /// 採点クリーン：初期化処理を行う
+        /// </summary>
+        public bool CleanJudgmentInitialize(int canvasSize,string standardId = null)
+        {
+            try
+            {
+                logger.Start();
+                return PF.ExternalTool.ExternalToolHelper.GetInstance().CleanJudgmentInitialize(canvasSize,standardId);
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
+                throw ex;
+            }
+            finally
+            {
+                logger.End();
+            }
+        }
+        #endregion
+
+        #region 書き順判定：初期化処理を行う
+        /// <summary>
+        /// 書き順判定：初期化処理を行う
+        /// </summary>
+        public bool StrokeOrderInitialize()
+        {
+            try
+            {
+                logger.Start();
+                return PF.ExternalTool.ExternalToolHelper.GetInstance().StrokeOrderInitialize();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
+                throw ex;
+            }
+            finally
+            {
+                logger.End();
+            }
+        }
+        #endregion
+
+        #region 書き順判定：判定処理を行う
+        /// <summary>
+        /// 書き順判定：判定処理を行う
+        /// </summary>
+        public bool StrokeOrderCheck(int kanjiNo,string strokes)
+        {
+            try
+            {
+                logger.Start();
+                return PF.ExternalTool.ExternalToolHelper.GetInstance().StrokeOrderCheck(kanjiNo,strokes);
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
+                throw ex;
+            }
+            finally
+            {
+                logger.End();
+            }
+        }
+        #endregion
+
+        #region 式認識：初期化処理を行う
+        /// <summary>
+        /// 式認識：初期化処理を行う
+        /// </summary>
+        public bool MathExpressionInitialize()
+        {
+            try
+            {
+                logger.Start();
+                return PF.ExternalTool.ExternalToolHelper.GetInstance().MathExpressionInitialize();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
+                throw ex;
+            }
+            finally
+            {
+                logger.End();
+            }
+        }
+        #endregion
+
+        #region 式認識：認識処理を行う
+        /// <summary>
+        /// 式認識：認識処理を行う
+        /// </summary>
+        public string MathExpressionRecongnition(string strokes)
+        {
+            try
+            {
+                logger.Start();
+                return PF.ExternalTool.ExternalToolHelper.GetInstance().MathExpressionRecongnition(strokes);
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
+                return string.Empty;
+            }
+            finally
+            {
+                logger.End();
+            }
+        }
+        #endregion
+
+        #region 式認識：終了処理を行う
+        /// <summary>
+        /// 式認識：終了処理を行う
+        /// </summary>
+        public bool MathExpressionClose()
+        {
+            try
+            {
+                logger.Start();
+                return PF.ExternalTool.ExternalToolHelper.GetInstance().MathExpressionClose();
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex);
+                throw ex;
+            }
+            finally
+            {
+                logger.End();
+            }
+        }
+        #endregion
+
         #region 画面回転
         /// <summary>
         /// 画面回転

@@ -1579,7 +1579,7 @@ namespace PF.Util
 
                 string cid = contentId;
                 string gradeWeb = grade;
-                string realPath = path.Replace("/", "");
+                string realPath = Path.DirectorySeparatorChar == '\\' ? path.Replace("/", "") : path;
                 if (realPath.EndsWith("\\"))
                 {
                     realPath = realPath.Remove(realPath.Length - 1, 1);

@@ -64,10 +64,11 @@ namespace PF.Util
                         pageIndex++;
                         e.HasMorePages = pageIndex < (printDocument.PrinterSettings.PrintRange == PrintRange.SomePages ? printDocument.PrinterSettings.ToPage : pages.Count);
                     };
-                    // プレビュー作成後は既定の印刷コントローラに戻す(Mono のプレビューは戻さず、印刷もプレビューになるため)
+                    // プレビュー作成後は印刷コントローラを元に戻す(Mono のプレビューは戻さず、印刷もプレビューになるため)
+                    PrintController printController = printDocument.PrintController;
                     printDocument.EndPrint += (sender, e) =>
                     {
-                        if (printDocument.PrintController.IsPreview) printDocument.PrintController = new StandardPrintController();
+                        if (printDocument.PrintController.IsPreview) dialog.BeginInvoke((Action)(() => printDocument.PrintController = printController));
                     };
 
                     // 印刷プレビューを表示する(印刷はプレビューから行う)
