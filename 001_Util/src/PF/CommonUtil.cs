@@ -1160,7 +1160,6 @@ namespace PF.Util
                         zip.Encryption = EncryptionAlgorithm.PkzipWeak;
                     }
 
-                    zip.Password = "<ZIP_PASSWORD>";
                     foreach (ZipEntry entry in zip)
                     {
                         // 展開先フォルダの外を指すエントリは展開しない

@@ -18,7 +18,7 @@ namespace PF.Model
         /// </summary>
         public enum PF_Mode
         {
-            PF_MODE_PC = 1
+            PF_MODE_PC = 2
         }
     }
 }

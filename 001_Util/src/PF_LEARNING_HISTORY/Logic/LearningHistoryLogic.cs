@@ -1436,7 +1436,7 @@ namespace PF.Logic
                     string UserDbPath;
 
                     UserDbPath = Path.GetDirectoryName(commoninfo.HistorySavePath);
-                    UserDbPath = UserDbPath + "\\" + item.Grade.ToString("00") + item.Class.ToString("00");
+                    UserDbPath = UserDbPath + Path.DirectorySeparatorChar + item.Grade.ToString("00") + item.Class.ToString("00");
 
                     //ファイルの存在チェック＋なければ新規作成
                     if (!Directory.Exists(UserDbPath))
@@ -1461,8 +1461,8 @@ namespace PF.Logic
                         if (CommonUtil.EditLockFile(UserDbPath, item.Number, true))
                         {
                             //ローカルからサーバーに新規登録・更新
-                            InsertServerHistory(localConn, UserDbPath + "\\kbnHistory" + item.Number + ".db", item.Grade, item.Class, item.Number);
-                            UpdateServerHistory(localConn, UserDbPath + "\\kbnHistory" + item.Number + ".db", item.Grade, item.Class, item.Number);
+                            InsertServerHistory(localConn, UserDbPath + Path.DirectorySeparatorChar + "kbnHistory" + item.Number + ".db", item.Grade, item.Class, item.Number);
+                            UpdateServerHistory(localConn, UserDbPath + Path.DirectorySeparatorChar + "kbnHistory" + item.Number + ".db", item.Grade, item.Class, item.Number);
 
                             CommonUtil.EditLockFile(UserDbPath, item.Number, false);
                             break;
@@ -3228,7 +3228,7 @@ namespace PF.Logic
                         Int32.TryParse(clazz, out clazzint);
                         Int32.TryParse(grade, out gradeint);
 
-                        UserDbPath = UserDbPath + "\\" + gradeint.ToString("00") + clazzint.ToString("00");
+                        UserDbPath = UserDbPath + Path.DirectorySeparatorChar + gradeint.ToString("00") + clazzint.ToString("00");
 
 
                         if (commoninfo.Mode == 2 && Directory.Exists(@UserDbPath))
@@ -3300,7 +3300,7 @@ namespace PF.Logic
                             UserDbPath = UserDbPath.Replace(@"\\", @"\\\\");
 
                             //serverDBコネクション取得＋「kbnHistory＋学習者番号.db」
-                            var serverConn = DBUtil.OpenDb(@UserDbPath + "\\" + "kbnHistory" + number + ".db", "");
+                            var serverConn = DBUtil.OpenDb(@UserDbPath + Path.DirectorySeparatorChar + "kbnHistory" + number + ".db", "");
                             if (serverConn == null)
                             {
                                 throw new KbnException("サーバに接続できませんでした。");
