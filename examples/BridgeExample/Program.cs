@@ -80,7 +80,11 @@ namespace BridgeExample
                 Console.Error.WriteLine((ex.InnerException ?? ex).ToString());
                 exitCode = 1;
             }
-            viewer.Invoke(new Action(viewer.Close));
+            // CloseViewer で閉じられていなければ閉じる
+            if (!viewer.IsDisposed)
+            {
+                viewer.Invoke(new Action(viewer.Close));
+            }
             viewerThread.Join();
             return exitCode;
         }

@@ -13,3 +13,7 @@ INSERT INTO t_version (id, content_id, grade, type, version, notification_type, 
  (6, 'digihor2', '4', 1, '20.0.0', 0, 2020, '2020/04/01 00:00:00', '2020/04/01 00:00:00'),
  (7, 'dikyho', '3', 1, '20.0.0', 0, 2020, '2020/04/01 00:00:00', '2020/04/01 00:00:00'),
  (8, 'dikyho', '4', 1, '20.0.0', 0, 2020, '2020/04/01 00:00:00', '2020/04/01 00:00:00');
+
+-- サブコンテンツ(type=3)
+INSERT INTO t_version (id, content_id, sub_content_id, grade, type, version, notification_type, nendo, create_datetime, update_datetime) VALUES
+ (9, 'digitoku', 'sub01', '1', 3, '20.0.0', 0, 2020, '2020/04/01 00:00:00', '2020/04/01 00:00:00');
