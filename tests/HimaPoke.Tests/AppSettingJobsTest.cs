@@ -102,7 +102,7 @@ namespace HimaPoke.Tests
 
             Assert.False(Directory.Exists(expired));
             Assert.True(Directory.Exists(unlimited));
-            Assert.Equal("[{\"content_id\":\"dikytoku\",\"install_flg\":\"1\",\"auth_code\":\"-9999\"},{\"content_id\":\"digitoku\",\"install_flg\":\"0\",\"auth_code\":\"\"}]",
+            Assert.Equal("[{\"content_id\":\"digitoku\",\"install_flg\":\"0\",\"auth_code\":\"\"},{\"content_id\":\"dikytoku\",\"install_flg\":\"1\",\"auth_code\":\"-9999\"}]",
                 pf.Query("kbnCore.db", "SELECT content_id, install_flg, auth_code FROM t_content_setting WHERE content_id IN ('digitoku', 'dikytoku') ORDER BY content_id"));
         }
 
@@ -121,10 +121,27 @@ namespace HimaPoke.Tests
             Assert.Equal("[{\"startup_path\":\"\"}]", pf.Query("kbnCore.db", "SELECT startup_path FROM t_content_setting WHERE content_id = 'digikan'"));
         }
 
+        [Fact]
+        public void LogDataIsZippedToTheDesktop()
+        {
+            var pf = new PfRootCopy();
+            // デスクトップ(Monoでは XDG_DESKTOP_DIR)を複製の中にする
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", pf.PathOf("Desktop"));
+            try
+            {
+                Assert.Equal("0", pf.Bridge("OutputLogData"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", null);
+            }
+            Assert.True(new FileInfo(Directory.GetFiles(pf.PathOf("Desktop"), "HimaPokeLog_*.zip").Single()).Length > 0);
+        }
+
         /// <summary>インストールと同じ状態を作る(コンテンツフォルダとインストール済み・認証済みの行)。</summary>
         private static string Install(PfRootCopy pf, string contentId, string grade, string discId, string authCode)
         {
-            string root = pf.PathOf("Contents", discId);
+            string root = pf.PathOf("ContentList", discId);
             Directory.CreateDirectory(Path.Combine(root, "Contents", "conf"));
             File.WriteAllText(Path.Combine(root, "Contents", "index.html"), "<html></html>");
             File.WriteAllText(Path.Combine(root, "Contents", "conf", "contents.xml"), "<contents><contentId>" + contentId + "</contentId><grade>" + grade + "</grade><startPage>index.html</startPage></contents>");
@@ -181,7 +198,7 @@ namespace HimaPoke.Tests
 
         private static string Xdotool(params string[] args)
         {
-            var info = new ProcessStartInfo("xdotool", string.Join(" ", args.Select(a => "\"" + a.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""))))
+            var info = new ProcessStartInfo("xdotool", string.Join(" ", args.Select(a => "\"" + a.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"")))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
