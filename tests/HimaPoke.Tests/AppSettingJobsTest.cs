@@ -110,7 +110,7 @@ namespace HimaPoke.Tests
         public void OnlineOfflineSwitchChangesStartupPath()
         {
             var pf = new PfRootCopy();
-            string root = Install(pf, "dikytoku", "1", "302dikytoku", "-9999");
+            Install(pf, "dikytoku", "1", "302dikytoku", "-9999");
             string startup = pf.Query("kbnCore.db", "SELECT startup_path FROM t_content_setting WHERE content_id = 'dikytoku'");
 
             // インストールされていないコンテンツはオフラインにできない
