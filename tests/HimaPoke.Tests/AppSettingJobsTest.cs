@@ -18,10 +18,10 @@ namespace HimaPoke.Tests
         {
             var pf = new PfRootCopy();
 
-            string[] r = Lines(pf.Bridge("UpdateAppSetting", "nendo", "2021", "--", "UpdateAppSetting", "no_such_col", "1", "--", "UpdateAppSetting", "nendo=1;--", "1",
+            string[] r = pf.BridgeAll("UpdateAppSetting", "nendo", "2021", "--", "UpdateAppSetting", "no_such_col", "1", "--", "UpdateAppSetting", "nendo=1;--", "1",
                 "--", "GetAppSetting", "--", "GetStandardInfo", "digikan", "--", "GetTeachingMaterial", "digitoku", "01", "false",
                 "--", "UpdateSettingStandard", "digihor2", "02", "--", "UpdateSettingStandard", "nothere", "02", "--", "UpdateSettingMaterial", "M02", "1", "digitoku",
-                "--", "GetContentUserSetting", "digitoku"));
+                "--", "GetContentUserSetting", "digitoku");
 
             // 存在しないカラム・カラム名でない文字列は更新しない
             Assert.Equal(new[] { "True", "False", "False" }, r.Take(3));
@@ -47,8 +47,8 @@ namespace HimaPoke.Tests
             string history = pf.Query("kbnHistory.db", "SELECT key_seq, content_id, grade, class, number, nendo, data, create_datetime FROM t_learning_history WHERE del_flg = 0 ORDER BY key_seq");
 
             // 出力先フォルダがなければ1
-            Assert.Equal(new[] { "0", "0", "1", "1" }, Lines(pf.Bridge("ExportLearningHistory", outDir, "--", "ExportSettingInfo", outDir,
-                "--", "ExportLearningHistory", pf.PathOf("none"), "--", "ExportSettingInfo", pf.PathOf("none"))));
+            Assert.Equal(new[] { "0", "0", "1", "1" }, pf.BridgeAll("ExportLearningHistory", outDir, "--", "ExportSettingInfo", outDir,
+                "--", "ExportLearningHistory", pf.PathOf("none"), "--", "ExportSettingInfo", pf.PathOf("none")));
             string csv = Directory.GetFiles(outDir, "LearningHistory_*.csv").Single();
             string json = Directory.GetFiles(outDir, "SettingInfo_*.json").Single();
             // 別バージョンで出力したファイル
@@ -59,10 +59,10 @@ namespace HimaPoke.Tests
             pf.Execute("kbnHistory.db", "UPDATE t_learning_history SET data = 'changed'");
 
             // インポートはファイルダイアログで選ぶ(1つ目:学習履歴、2つ目:別バージョンの設定、3つ目:設定)
-            var result = CallAnsweringFileDialogs(pf, new[] { csv, otherVersion, json },
+            var result = pf.CallAnsweringDialogs("読み込むファイルを選択してください", new[] { csv, otherVersion, json },
                 "ImportLearningHistory", "--", "ImportSettingInfo", "--", "ImportSettingInfo");
             Assert.True(result.ExitCode == 0, result.Error);
-            Assert.Equal(new[] { "0", "2", "0" }, Lines(result.Output));
+            Assert.Equal(new[] { "0", "2", "0" }, result.Output.Split('\n'));
 
             // 学習履歴は入れ替わり(元の行は削除済み)、設定は出力時に戻る
             Assert.Equal(history, pf.Query("kbnHistory.db", "SELECT key_seq, content_id, grade, class, number, nendo, data, create_datetime FROM t_learning_history WHERE del_flg = 0 ORDER BY key_seq"));
@@ -79,8 +79,8 @@ namespace HimaPoke.Tests
             Install(pf, "digihor2", "4", "303digihor2", "-9999");
 
             // 2回目はインストール済みの対象がない。"2"(返却)は複数学年一括インストールの学年ごと認証も初期化する
-            Assert.Equal(new[] { "True", "False", "(null)" }, Lines(pf.Bridge("DeleteContent", "digitoku", "1", "1", "--", "DeleteContent", "digitoku", "1", "1",
-                "--", "DeleteSingleContent", "digihor2", "3", "2")));
+            Assert.Equal(new[] { "True", "False", "(null)" }, pf.BridgeAll("DeleteContent", "digitoku", "1", "1", "--", "DeleteContent", "digitoku", "1", "1",
+                "--", "DeleteSingleContent", "digihor2", "3", "2"));
 
             Assert.False(Directory.Exists(digitoku));
             Assert.False(Directory.Exists(digihor2));
@@ -114,8 +114,8 @@ namespace HimaPoke.Tests
             string startup = pf.Query("kbnCore.db", "SELECT startup_path FROM t_content_setting WHERE content_id = 'dikytoku'");
 
             // インストールされていないコンテンツはオフラインにできない
-            Assert.Equal(new[] { "(null)", "True", "(null)", "False", "(null)" }, Lines(pf.Bridge("ChangeModeToOnline", "dikytoku", "1", "--", "IsContainsOnline", "dikytoku",
-                "--", "ChangeModeToOffline", "dikytoku", "1", "--", "IsContainsOnline", "dikytoku", "--", "ChangeModeToOffline", "digikan", "1")));
+            Assert.Equal(new[] { "(null)", "True", "(null)", "False", "(null)" }, pf.BridgeAll("ChangeModeToOnline", "dikytoku", "1", "--", "IsContainsOnline", "dikytoku",
+                "--", "ChangeModeToOffline", "dikytoku", "1", "--", "IsContainsOnline", "dikytoku", "--", "ChangeModeToOffline", "digikan", "1"));
 
             Assert.Equal(startup, pf.Query("kbnCore.db", "SELECT startup_path FROM t_content_setting WHERE content_id = 'dikytoku'"));
             Assert.Equal("[{\"startup_path\":\"\"}]", pf.Query("kbnCore.db", "SELECT startup_path FROM t_content_setting WHERE content_id = 'digikan'"));
@@ -149,68 +149,6 @@ namespace HimaPoke.Tests
                 + ", content_root_path = '" + root + "', startup_path = '" + Path.Combine(root, "Contents", "index.html") + "', install_date = '20200401'"
                 + " WHERE content_id = '" + contentId + "' AND grade = " + grade);
             return root;
-        }
-
-        private static string[] Lines(string output)
-        {
-            return output.Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
-        }
-
-        /// <summary>
-        /// ブリッジを呼び、開いたファイルダイアログに順にファイル名を入力する(xdotool)。待ちは有限で、終わらなければプロセスを終了させる。
-        /// </summary>
-        private static (int ExitCode, string Output, string Error) CallAnsweringFileDialogs(PfRootCopy pf, string[] files, params string[] args)
-        {
-            const string title = "読み込むファイルを選択してください";
-            var call = Task.Run(() => pf.Call(args[0], args.Skip(1).ToArray()));
-            var answered = new HashSet<string>();
-            foreach (string file in files)
-            {
-                string dialog = null;
-                for (DateTime until = DateTime.Now.AddSeconds(30); dialog == null && DateTime.Now < until && !call.IsCompleted; System.Threading.Thread.Sleep(300))
-                {
-                    dialog = Xdotool("search", "--maxdepth", "2", "--name", ".").Split('\n')
-                        .FirstOrDefault(w => w != "" && !answered.Contains(w) && Xdotool("getwindowname", w).Trim() == title);
-                }
-                if (dialog == null)
-                {
-                    break;
-                }
-                answered.Add(dialog);
-                Xdotool("mousemove", "--window", dialog, "5", "5");
-                Xdotool("type", file);
-                Xdotool("key", "Return");
-                // ダイアログが閉じるまで待つ
-                for (DateTime until = DateTime.Now.AddSeconds(10); DateTime.Now < until && Xdotool("getwindowname", dialog).Trim() == title; System.Threading.Thread.Sleep(200)) { }
-            }
-            if (!call.Wait(TimeSpan.FromSeconds(30)))
-            {
-                // 残ったビューアーをこのPFROOTの分だけ終了させる
-                foreach (Process p in Process.GetProcessesByName("mono").Where(p => File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains(pf.Root)))
-                {
-                    p.Kill();
-                }
-                call.Wait(TimeSpan.FromSeconds(10));
-                Assert.Fail("ファイルダイアログに応答できなかった");
-            }
-            return call.Result;
-        }
-
-        private static string Xdotool(params string[] args)
-        {
-            var info = new ProcessStartInfo("xdotool", string.Join(" ", args.Select(a => "\"" + a.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"")))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            using (Process process = Process.Start(info))
-            {
-                process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
         }
     }
 }

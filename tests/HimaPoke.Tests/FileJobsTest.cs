@@ -16,34 +16,14 @@ namespace HimaPoke.Tests
     {
         private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==";
 
-        /// <summary>題名のファイルダイアログにパスを入力して決定する(空ならキャンセル)間に、BridgeContentのメソッドを呼ぶ。</summary>
-        private static (int ExitCode, string Output, string Error) WithFileDialog(PfRootCopy pf, string title, string pick, string method, params string[] args)
-        {
-            string script = pf.PathOf("pick.sh");
-            File.WriteAllText(script, "for i in $(seq 150); do for w in $(xdotool search --onlyvisible --name . 2>/dev/null); do\n"
-                + " if [ \"$(xdotool getwindowname $w 2>/dev/null)\" = \"$TITLE\" ]; then xdotool windowfocus $w; sleep 0.5;\n"
-                + "  if [ -z \"$PICK\" ]; then xdotool key Escape; else xdotool key ctrl+a; xdotool type \"$PICK\"; xdotool key Return; fi; exit 0; fi\n"
-                + "done; sleep 0.2; done; exit 1\n");
-            var info = new ProcessStartInfo("bash", script) { UseShellExecute = false };
-            info.EnvironmentVariables["TITLE"] = title;
-            info.EnvironmentVariables["PICK"] = pick;
-            using (Process picker = Process.Start(info))
-            {
-                var result = pf.Call(method, args);
-                picker.WaitForExit();
-                Assert.Equal(0, picker.ExitCode);
-                return result;
-            }
-        }
-
         private static string SaveZip(PfRootCopy pf, string zip, string json)
         {
-            return WithFileDialog(pf, "保存先のファイルを選択してください", zip, "SaveTextData", json).Output;
+            return pf.CallAnsweringDialogs("保存先のファイルを選択してください", new[] { zip }, "SaveTextData", json).Output;
         }
 
         private static string ReadZip(PfRootCopy pf, string zip, string json)
         {
-            return WithFileDialog(pf, "読み込むファイルを選択してください", zip, "ReadTextFromZipFile", json).Output;
+            return pf.CallAnsweringDialogs("読み込むファイルを選択してください", new[] { zip }, "ReadTextFromZipFile", json).Output;
         }
 
         /// <summary>zipの最初のエントリが暗号化されているか(ローカルヘッダの汎用フラグのビット0)。</summary>
@@ -104,7 +84,7 @@ namespace HimaPoke.Tests
             File.WriteAllBytes(pf.PathOf("photo.png"), Convert.FromBase64String(Png));
 
             // 開いているコンテンツの学習履歴フォルダに、指定幅へ縮尺したJPEGで保存する
-            var result = WithFileDialog(pf, "Open", pf.PathOf("photo.png"), "StubSetContentInfo", "digikan", "1", "--", "ReadImageFile", "0301", "4", "");
+            var result = pf.CallAnsweringDialogs("Open", new[] { pf.PathOf("photo.png") }, "StubSetContentInfo", "digikan", "1", "--", "ReadImageFile", "0301", "4", "");
             Assert.True(result.ExitCode == 0, result.Error);
             string saved = result.Output.Split('\n')[1];
             Assert.Equal(pf.PathOf("HistoryData", "digikan", "0301"), Path.GetDirectoryName(saved));
