@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.Threading;
 using Xunit;
 
 namespace HimaPoke.Tests
@@ -78,8 +75,7 @@ namespace HimaPoke.Tests
             string version = File.ReadAllText(Path.Combine(source, "notification.txt")).Trim();
             string yearlyVersion = File.ReadAllText(Path.Combine(source, "yearly_notification.txt")).Trim();
 
-            Process server = StartContentServer();
-            try
+            using (new ContentServer())
             {
                 string[] results = pf.BridgeAll("GetNotificationVersionFilePath", "--", "GetYearlyUpdateNotificationVersionFilePath", "--",
                     "CheckNotificationDBVersion", "--", "GetYearlyUpdasteNotificationDBVersion", "--",
@@ -97,14 +93,6 @@ namespace HimaPoke.Tests
                 Assert.Equal("", pf.Bridge("GetNotificationVersionFilePath"));
                 Assert.False(File.Exists(pf.PathOf("tmp2", "missing.txt")));
             }
-            finally
-            {
-                if (!server.HasExited)
-                {
-                    server.Kill();
-                }
-                server.Dispose();
-            }
         }
 
         [Fact]
@@ -119,37 +107,6 @@ namespace HimaPoke.Tests
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "values.xml"), string.Format(
                 "<values>\n<value name=\"{0}\" type=\"string\">{1}</value>\n<value name=\"{2}\" type=\"string\">{3}</value>\n</values>\n", name1, value1, name2, value2));
-        }
-
-        /// <summary>コンテンツ配信サーバのスタンドインを作って 127.0.0.1:8765 で配信する。</summary>
-        private static Process StartContentServer()
-        {
-            string serve = Path.Combine(TestPaths.RepoRoot, "stubs", "content-server", "serve.sh");
-            using (Process build = Process.Start(new ProcessStartInfo("bash", "\"" + serve + "\" --build-only") { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                build.StandardOutput.ReadToEnd();
-                build.WaitForExit();
-                Assert.Equal(0, build.ExitCode);
-            }
-            string dir = Path.Combine(Path.GetDirectoryName(serve), "dist", "server");
-            Process server = Process.Start(new ProcessStartInfo("python3", "-m http.server 8765 --bind 127.0.0.1 --directory \"" + dir + "\"") { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
-            server.BeginErrorReadLine();
-            server.BeginOutputReadLine();
-            for (int i = 0; i < 50; i++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", 8765))
-                    {
-                        break;
-                    }
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
-            return server;
         }
     }
 }
