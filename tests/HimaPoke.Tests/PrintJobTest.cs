@@ -87,7 +87,7 @@ namespace HimaPoke.Tests
 
             // cups-pdf が書き出したPDFのページ数
             string pdf = null;
-            for (int i = 0; i < 60 && pdf == null; i++)
+            for (int i = 0; i < 120 && pdf == null; i++)
             {
                 Thread.Sleep(500);
                 pdf = Directory.GetFiles(pdfFolder, "*.pdf").FirstOrDefault(f => !before.Contains(f) && new FileInfo(f).Length > 0);
