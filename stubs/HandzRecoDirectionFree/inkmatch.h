@@ -32,10 +32,25 @@ static const char *ink_categories[] = { "ALL", "HIRAGANA", "KATAKANA", "ALPHABET
 
 static double ink_dist(ink_pt a, ink_pt b) { return hypot(a.x - b.x, a.y - b.y); }
 
+/* 点群の重心を原点、外接矩形の長辺を1にする */
+static void ink_normalize(ink_pt *p)
+{
+    double minx = 1e18, miny = 1e18, maxx = -1e18, maxy = -1e18, cx = 0, cy = 0, scale;
+    int i;
+    for (i = 0; i < INK_NP; i++) {
+        cx += p[i].x / INK_NP; cy += p[i].y / INK_NP;
+        minx = fmin(minx, p[i].x); maxx = fmax(maxx, p[i].x);
+        miny = fmin(miny, p[i].y); maxy = fmax(maxy, p[i].y);
+    }
+    scale = fmax(maxx - minx, maxy - miny);
+    if (scale <= 0) scale = 1;
+    for (i = 0; i < INK_NP; i++) { p[i].x = (p[i].x - cx) / scale; p[i].y = (p[i].y - cy) / scale; }
+}
+
 /* 画(pts の off[s]～off[s+1]-1)を正規化した INK_NP 点の点群にする */
 static void ink_cloud(const ink_pt *pts, const int *off, int ns, ink_pt *out)
 {
-    double len[64], total = 0, minx = 1e18, miny = 1e18, maxx = -1e18, maxy = -1e18, cx = 0, cy = 0, scale;
+    double len[64], total = 0;
     int s, i, k = 0, longest = 0, share[64], rest = INK_NP - ns;
     if (ns > 64) ns = 64;
     for (s = 0; s < ns; s++) {
@@ -60,22 +75,16 @@ static void ink_cloud(const ink_pt *pts, const int *off, int ns, ink_pt *out)
             k++;
         }
     }
-    for (i = 0; i < INK_NP; i++) {
-        cx += out[i].x / INK_NP; cy += out[i].y / INK_NP;
-        minx = fmin(minx, out[i].x); maxx = fmax(maxx, out[i].x);
-        miny = fmin(miny, out[i].y); maxy = fmax(maxy, out[i].y);
-    }
-    scale = fmax(maxx - minx, maxy - miny);
-    if (scale <= 0) scale = 1;
-    for (i = 0; i < INK_NP; i++) { out[i].x = (out[i].x - cx) / scale; out[i].y = (out[i].y - cy) / scale; }
+    ink_normalize(out);
 }
 
-/* 点群を原点まわりに deg 度回す */
+/* 点群を原点まわりに deg 度回し、回した後の外接矩形で正規化し直す */
 static void ink_rotate(const ink_pt *in, double deg, ink_pt *out)
 {
     double r = deg * M_PI / 180, c = cos(r), s = sin(r);
     int i;
     for (i = 0; i < INK_NP; i++) { out[i].x = in[i].x * c - in[i].y * s; out[i].y = in[i].x * s + in[i].y * c; }
+    ink_normalize(out);
 }
 
 /* a の各点を b の未使用の最近点へ貪欲に対応付けた重み付き距離(開始点を変えた最小) */

@@ -46,7 +46,7 @@ namespace PF.Model
         public string PrintPaperName { get; set; }
 
         /// <summary>
-        /// 向きです(0:縦、1:横)。
+        /// 向きです(0:横、1:縦)。
         /// </summary>
         public string Orientation { get; set; }
 

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PF.Logic;
+using PF.Model;
 
 namespace PF.Util
 {
@@ -103,13 +105,15 @@ namespace PF.Util
         /// <returns>true:通知済みバージョンと異なるお知らせがある</returns>
         public static bool GetServerPushNotificationFromWeb()
         {
-            string filePath = new ContentCommonLogic().GetNotificationVersionFilePath(CommonUtil.GetPlatformSetting().NotificationFilePath);
+            ContentCommonLogic logic = new ContentCommonLogic();
+            string filePath = logic.GetNotificationVersionFilePath(CommonUtil.GetPlatformSetting().NotificationFilePath);
             if (string.IsNullOrEmpty(filePath))
             {
                 return false;
             }
             string version = File.ReadAllText(filePath).Trim();
-            return !string.IsNullOrEmpty(version) && version != CommonUtil.GetCommonInfo().UpdateNotificationVersion;
+            string notifiedVersion = CommonUtil.ConvertJson2Entity<List<CommonInfo>>(logic.GetNotificationDBVersion("update_notification_version"))[0].UpdateNotificationVersion;
+            return !string.IsNullOrEmpty(version) && version != notifiedVersion;
         }
 
         /// <summary>

@@ -1475,6 +1475,7 @@ namespace PF.Util
         /// </summary>
         public void WriteLogFromJS(string log)
         {
+            logger.Info(log);
         }
 
         /// <summary>

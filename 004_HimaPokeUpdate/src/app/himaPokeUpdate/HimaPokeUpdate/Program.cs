@@ -11,7 +11,7 @@ namespace HimaPokeUpdate
     /// Updaterの起動クラスです。
     /// 引数: [AppDataのパス](省略時はプラットフォーム設定ファイルのappDataSavePath)
     /// 終了コード: 0 登録した / 1 登録対象なし / 2 管理者権限で再起動した / 9 エラー
-    /// 終了コードは {AppData}\tmp\HimaPokeUpdateResult.txt にも書き出す(ビューアーが次回起動時に読む)。
+    /// 終了コード 0, 1, 9 は {AppData}\tmp\HimaPokeUpdateResult.txt にも書き出す(ビューアーが次回起動時に読む)。
     /// </summary>
     static class Program
     {
@@ -58,7 +58,16 @@ namespace HimaPokeUpdate
                 logger.Error(ex);
                 result = RESULT_ERROR;
             }
-            File.WriteAllText(Path.Combine(appData, @"tmp\HimaPokeUpdateResult.txt"), result.ToString());
+            try
+            {
+                File.WriteAllText(Path.Combine(appData, @"tmp\HimaPokeUpdateResult.txt"), result.ToString());
+            }
+            catch (Exception ex)
+            {
+                // AppDataが無い等で結果ファイルを書けない
+                logger.Error(ex);
+                result = RESULT_ERROR;
+            }
             logger.End(result);
             return result;
         }
