@@ -10,7 +10,7 @@
  * バウンディングボックス: 1つでもあれば、外接矩形の中心がボックスに入る画をボックスごとに1字として認識し、ボックス順に
  *       連結する(どのボックスにも入らない画は無視)。無ければ全ての画で1字。
  * 結果: tagRecognitionResult.Result は UTF-8 (Linux の Mono は PtrToStringAnsi を UTF-8 で読む)。
- *       候補情報 (tagRecognitionCandidate, 1字に1件) の Result/Code/Str は Shift_JIS。
+ *       呼び出し側は Result だけを読むため、候補情報 (Candidate, Count) は作らない (NULL, 0)。
  * カスタムフィルター: Shift_JIS の2バイト文字の並び。呼び出し側は終端 NUL を付けないため、
  *       Shift_JIS の第1バイトでないバイト(NUL を含む)で読み終える。
  */
@@ -22,17 +22,8 @@
 typedef struct { int x, y; } POINT;
 
 typedef struct {
-    int Start, End;
-    unsigned char Result[51];
-    double Score[25];
-    unsigned short Code[25];
-    unsigned char Str[125];
-    int BoundsLeft, BoundsTop, BoundsRight, BoundsBottom;
-} tagRecognitionCandidate;
-
-typedef struct {
     char *Result;
-    tagRecognitionCandidate *Candidate;
+    void *Candidate;
     int Count;
 } tagRecognitionResult;
 
@@ -46,8 +37,7 @@ static ink_pt *pts;
 static int npts, cappts, off[257], nstrokes;
 static int boxes[64][4], nboxes;
 static char result[1024];
-static tagRecognitionCandidate candidates[64];
-static tagRecognitionResult rr = { result, candidates, 0 };
+static tagRecognitionResult rr = { result, NULL, 0 };
 
 /* 1文字を UTF-8 と CP932 の間で変換する */
 static size_t convert(const char *to, const char *from, const char *in, size_t inlen, char *out, size_t outlen)
@@ -95,8 +85,6 @@ int HandsInkAddBoundingBox(int left, int top, int right, int bottom)
     return SRE_NoMatter;
 }
 
-int HandsInkClearBoundingBox(void) { nboxes = 0; return SRE_NoMatter; }
-
 int HandsInkAddStroke(const POINT *points, int count)
 {
     if (!points || count <= 0) return SRE_IllegalArg;
@@ -119,13 +107,12 @@ static int allowed(const ink_template *t)
     return flags[t->category] || (t->ch[0] && strstr(filter, t->ch));
 }
 
-/* 画の組(sel)を1字として認識し、結果と候補を追加する */
+/* 画の組(sel)を1字として認識し、結果に追加する */
 static void recognize_group(const int *sel, int n)
 {
     ink_pt gp[4096], cloud[INK_NP], rot[INK_NP];
-    int goff[257], k = 0, i, j, order[INK_MAX_TEMPLATES], m = 0;
-    double score[INK_MAX_TEMPLATES];
-    tagRecognitionCandidate *c = &candidates[rr.Count];
+    int goff[257], k = 0, i, j, best = -1;
+    double score, best_score = INK_REJECT;
 
     goff[0] = 0;
     for (i = 0; i < n; i++) {
@@ -135,49 +122,23 @@ static void recognize_group(const int *sel, int n)
     ink_cloud(gp, goff, n, cloud);
     for (i = 0; i < ndict; i++) {
         if (!allowed(&dict[i])) continue;
-        score[i] = 1e18;
+        score = 1e18;
         for (int deg = 0; deg < 360; deg += 15) {
             ink_rotate(cloud, deg, rot);
             double d = ink_cloud_distance(rot, dict[i].cloud) + 0.3 * (deg <= 180 ? deg : 360 - deg) / 180.0;
-            if (d < score[i]) score[i] = d;
+            if (d < score) score = d;
         }
-        score[i] += 1.0 * abs(dict[i].nstrokes - n);
-        if (score[i] > INK_REJECT) continue;
-        /* 近い順に並べる(同点は辞書順) */
-        for (j = m++; j > 0 && score[order[j - 1]] > score[i]; j--) order[j] = order[j - 1];
-        order[j] = i;
+        score += 1.0 * abs(dict[i].nstrokes - n);
+        /* 最も近い字(同点は辞書順)。INK_REJECT を超える字は候補にしない */
+        if (best < 0 ? score <= INK_REJECT : score < best_score) { best = i; best_score = score; }
     }
-    if (m == 0 || rr.Count == 64) return;
-
-    strncat(result, dict[order[0]].ch, sizeof result - strlen(result) - 1);
-    memset(c, 0, sizeof *c);
-    c->Start = off[sel[0]];
-    c->End = off[sel[n - 1] + 1] - 1;
-    c->BoundsLeft = c->BoundsTop = 1 << 30;
-    c->BoundsRight = c->BoundsBottom = -(1 << 30);
-    for (i = 0; i < k; i++) {
-        if (gp[i].x < c->BoundsLeft) c->BoundsLeft = (int)gp[i].x;
-        if (gp[i].y < c->BoundsTop) c->BoundsTop = (int)gp[i].y;
-        if (gp[i].x > c->BoundsRight) c->BoundsRight = (int)gp[i].x;
-        if (gp[i].y > c->BoundsBottom) c->BoundsBottom = (int)gp[i].y;
-    }
-    for (i = 0, k = 0; i < m && i < 25; i++) {
-        unsigned char sj[4] = { 0 };
-        size_t len = convert("CP932", "UTF-8", dict[order[i]].ch, strlen(dict[order[i]].ch), (char *)sj, 2);
-        c->Score[i] = 1 / (1 + score[order[i]]);
-        c->Code[i] = len == 2 ? (sj[0] << 8 | sj[1]) : sj[0];
-        memcpy(c->Result + k, sj, len);
-        k += len;
-        if (i == 0) memcpy(c->Str, sj, len);
-    }
-    rr.Count++;
+    if (best >= 0) strncat(result, dict[best].ch, sizeof result - strlen(result) - 1);
 }
 
 void HandsInkRecognize(void)
 {
     int sel[256], n, s, b;
     result[0] = 0;
-    rr.Count = 0;
     if (nstrokes == 0 || ndict == 0) return;
     if (nboxes == 0) {
         for (s = 0; s < nstrokes; s++) sel[s] = s;
@@ -213,16 +174,6 @@ void HandsInkSetSymbol(int flag) { flags[7] = flag; }
 void HandsInkSetGreek(int flag) { flags[8] = flag; }
 void HandsInkSetPunctuation(int flag) { flags[9] = flag; }
 
-int HandsInkGetHiragana(void) { return flags[1] != 0; }
-int HandsInkGetKatakana(void) { return flags[2] != 0; }
-int HandsInkGetAlphabet(void) { return flags[3] != 0; }
-int HandsInkGetJis1Kanji(void) { return flags[4] != 0; }
-int HandsInkGetJis2Kanji(void) { return flags[5] != 0; }
-int HandsInkGetNumeric(void) { return flags[6] != 0; }
-int HandsInkGetSymbol(void) { return flags[7] != 0; }
-int HandsInkGetGreek(void) { return flags[8] != 0; }
-int HandsInkGetPunctuation(void) { return flags[9] != 0; }
-
 void HandsInkSetCustomFilterCode(const unsigned char *code)
 {
     size_t len = strlen(filter);
@@ -232,12 +183,3 @@ void HandsInkSetCustomFilterCode(const unsigned char *code)
 }
 
 void HandsInkClearCustomFilter(void) { filter[0] = 0; }
-
-/* カスタムフィルター(Shift_JIS)。呼び出し側が解放できるよう malloc した複製を返す */
-char *HandsInkGetCustomFilter(void)
-{
-    size_t len = strlen(filter);
-    char *sj = calloc(len + 1, 1);
-    if (sj) convert("CP932", "UTF-8", filter, len, sj, len);
-    return sj;
-}

@@ -5,9 +5,7 @@
  * 認識: 画を左端の順に並べ、x の範囲が重なる画を1つの記号にまとめ(例: + = ÷ は1記号)、
  *       各記号を下の字形(0～9 + - = × ÷)と点群距離(stubs/HandzRecoDirectionFree/inkmatch.h, 回転なし)で照合し、
  *       左から右へ連結した式を返す。× ÷ は UTF-8 (Linux の Mono は StringBuilder を UTF-8 で読む)。
- * 候補: 0番は最良の式、以降は1記号だけ2位の字形に替えた式(1位との差が小さい順、最大5件)。
  * choose_categary: 記号の種類はこの1組だけなので使わない。
- * HandsInkGetCandidatesMathML: file_name のファイルに候補 index の式を MathML で書く。
  * 認識器の状態は1つ(ハンドルは HandsInkCloseRecognizer の照合にだけ使う)。
  */
 #include "inkmatch.h"
@@ -38,35 +36,31 @@ static ink_template shapes[32];
 static int nshapes;
 static int handle;
 static ink_pt *strokes[256];
-static int lengths[256], count, error;
-static char cands[6][1024];
-static int ncands;
+static int lengths[256], count;
 
 void *HandsInkCreateRecognizer(void)
 {
     FILE *f = fmemopen((void *)symbols, strlen(symbols), "r");
     nshapes = ink_load(f, shapes, 32);
     fclose(f);
-    count = ncands = 0;
+    count = 0;
     return &handle;
 }
 
 int HandsInkCloseRecognizer(void *engineHandle)
 {
-    if (engineHandle != &handle) return error = SRE_IllegalArg;
+    if (engineHandle != &handle) return SRE_IllegalArg;
     for (int i = 0; i < 256; i++) { free(strokes[i]); strokes[i] = NULL; lengths[i] = 0; }
-    count = ncands = 0;
-    return error = SRE_NoMatter;
+    count = 0;
+    return SRE_NoMatter;
 }
-
-int HandsInkGetErrorCode(void) { return error; }
 
 /* count1 番目(1始まり)の画を置く */
 int HandsInkAdd1Stroke(const POINT *points, int point_num, int count1)
 {
     ink_pt *p;
-    if (!points || point_num <= 0 || count1 < 1 || count1 > 256) { error = SRE_IllegalArg; return 0; }
-    if (!(p = realloc(strokes[count1 - 1], sizeof *p * point_num))) { error = SRE_MemoryAlloc; return 0; }
+    if (!points || point_num <= 0 || count1 < 1 || count1 > 256) return 0;
+    if (!(p = realloc(strokes[count1 - 1], sizeof *p * point_num))) return 0;
     for (int i = 0; i < point_num; i++) { p[i].x = points[i].x; p[i].y = points[i].y; }
     strokes[count1 - 1] = p;
     lengths[count1 - 1] = point_num;
@@ -76,10 +70,10 @@ int HandsInkAdd1Stroke(const POINT *points, int point_num, int count1)
 /* 1～count 番目の画を認識対象にする */
 int HandsInkAddStrokes(int count_)
 {
-    if (count_ < 0 || count_ > 256) return error = SRE_IllegalArg;
-    for (int i = 0; i < count_; i++) if (!strokes[i]) return error = SRE_IllegalArg;
+    if (count_ < 0 || count_ > 256) return SRE_IllegalArg;
+    for (int i = 0; i < count_; i++) if (!strokes[i]) return SRE_IllegalArg;
     count = count_;
-    return error = SRE_NoMatter;
+    return SRE_NoMatter;
 }
 
 static double minx(int s) { double m = 1e18; for (int i = 0; i < lengths[s]; i++) m = fmin(m, strokes[s][i].x); return m; }
@@ -87,10 +81,8 @@ static double maxx(int s) { double m = -1e18; for (int i = 0; i < lengths[s]; i+
 
 void HandsInkRecognize(int choose_categary, char *buf, int nSize)
 {
-    int order[256], i, j, n = 0, first[64], second[64];
-    double gap[64];
+    int order[256], i, j, n = 0;
     char best[1024] = "";
-    ncands = 0;
     for (i = 0; i < count; i++) {
         for (j = i; j > 0 && minx(order[j - 1]) > minx(i); j--) order[j] = order[j - 1];
         order[j] = i;
@@ -107,57 +99,13 @@ void HandsInkRecognize(int choose_categary, char *buf, int nSize)
             off[++ns] = k;
         }
         ink_cloud(pts, off, ns, cloud);
-        double d1 = 1e18, d2 = 1e18;
-        first[n] = second[n] = 0;
+        double d1 = 1e18;
+        int first = 0;
         for (j = 0; j < nshapes; j++) {
             double d = ink_cloud_distance(cloud, shapes[j].cloud) + 1.0 * abs(shapes[j].nstrokes - ns);
-            if (d < d1) { d2 = d1; second[n] = first[n]; d1 = d; first[n] = j; }
-            else if (d < d2) { d2 = d; second[n] = j; }
+            if (d < d1) { d1 = d; first = j; }
         }
-        gap[n] = d2 - d1;
-        strcat(best, shapes[first[n]].ch);
-    }
-    strcpy(cands[ncands++], best);
-    /* 1記号だけ2位に替えた式を、1位との差が小さい順に */
-    for (int c = 0; c < 5 && c < n && nshapes > 1; c++) {
-        int m = -1;
-        for (j = 0; j < n; j++) if (gap[j] >= 0 && (m < 0 || gap[j] < gap[m])) m = j;
-        gap[m] = -1;
-        cands[ncands][0] = 0;
-        for (j = 0; j < n; j++) strcat(cands[ncands], shapes[j == m ? second[j] : first[j]].ch);
-        ncands++;
+        strcat(best, shapes[first].ch);
     }
     if (buf && nSize > 0) { strncpy(buf, best, nSize - 1); buf[nSize - 1] = 0; }
-}
-
-int HandsInkGetCandidatesNum(int choose_categary) { return ncands; }
-
-void HandsInkGetCandidates(int index, char *buf, int nSize, int choose_categary)
-{
-    if (!buf || nSize <= 0) return;
-    buf[0] = 0;
-    if (index >= 0 && index < ncands) { strncpy(buf, cands[index], nSize - 1); buf[nSize - 1] = 0; }
-}
-
-int HandsInkGetCandidatesMathML(int index, char *file_name, int choose_categary)
-{
-    FILE *f;
-    const char *p;
-    if (index < 0 || index >= ncands || !file_name) return error = SRE_IllegalArg;
-    if (!(f = fopen(file_name, "w"))) return error = SRE_FileOpen;
-    fputs("<math xmlns=\"http://www.w3.org/1998/Math/MathML\"><mrow>", f);
-    for (p = cands[index]; *p;) {
-        if (*p >= '0' && *p <= '9') {
-            fputs("<mn>", f);
-            while (*p >= '0' && *p <= '9') fputc(*p++, f);
-            fputs("</mn>", f);
-        } else {
-            int len = (*p & 0x80) ? 2 : 1;
-            fprintf(f, "<mo>%.*s</mo>", len, p);
-            p += len;
-        }
-    }
-    fputs("</mrow></math>\n", f);
-    fclose(f);
-    return error = SRE_NoMatter;
 }

@@ -12,9 +12,7 @@ namespace System.DirectoryServices.AccountManagement
     /// </summary>
     public enum ContextType
     {
-        Machine = 0,
-        Domain = 1,
-        ApplicationDirectory = 2
+        Machine = 0
     }
 
     /// <summary>
@@ -24,10 +22,7 @@ namespace System.DirectoryServices.AccountManagement
     {
         public PrincipalContext(ContextType contextType)
         {
-            ContextType = contextType;
         }
-
-        public ContextType ContextType { get; private set; }
 
         public void Dispose()
         {
@@ -100,7 +95,7 @@ namespace System.DirectoryServices.AccountManagement
     /// <summary>
     /// 検索結果です。
     /// </summary>
-    public class PrincipalSearchResult<T> : IEnumerable<T>, IDisposable
+    public class PrincipalSearchResult<T> : IEnumerable<T>
     {
         private readonly List<T> items;
 
@@ -117,10 +112,6 @@ namespace System.DirectoryServices.AccountManagement
         IEnumerator IEnumerable.GetEnumerator()
         {
             return items.GetEnumerator();
-        }
-
-        public void Dispose()
-        {
         }
     }
 

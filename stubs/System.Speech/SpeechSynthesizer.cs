@@ -25,7 +25,6 @@ namespace System.Speech.Synthesis
     /// </summary>
     public class Prompt
     {
-        public bool IsCompleted { get; internal set; }
     }
 
     /// <summary>
@@ -35,10 +34,7 @@ namespace System.Speech.Synthesis
     {
         internal PromptEventArgs(Prompt prompt) : base(null, false, prompt)
         {
-            Prompt = prompt;
         }
-
-        public Prompt Prompt { get; private set; }
     }
 
     /// <summary>
@@ -46,15 +42,12 @@ namespace System.Speech.Synthesis
     /// </summary>
     public class BookmarkReachedEventArgs : PromptEventArgs
     {
-        internal BookmarkReachedEventArgs(Prompt prompt, string bookmark, TimeSpan audioPosition) : base(prompt)
+        internal BookmarkReachedEventArgs(Prompt prompt, string bookmark) : base(prompt)
         {
             Bookmark = bookmark;
-            AudioPosition = audioPosition;
         }
 
         public string Bookmark { get; private set; }
-
-        public TimeSpan AudioPosition { get; private set; }
     }
 
     /// <summary>
@@ -62,27 +55,18 @@ namespace System.Speech.Synthesis
     /// </summary>
     public class SpeakProgressEventArgs : PromptEventArgs
     {
-        internal SpeakProgressEventArgs(Prompt prompt, string text, int characterPosition, TimeSpan audioPosition) : base(prompt)
+        internal SpeakProgressEventArgs(Prompt prompt, string text) : base(prompt)
         {
             Text = text;
-            CharacterPosition = characterPosition;
-            CharacterCount = text.Length;
-            AudioPosition = audioPosition;
         }
 
         public string Text { get; private set; }
-
-        public int CharacterPosition { get; private set; }
-
-        public int CharacterCount { get; private set; }
-
-        public TimeSpan AudioPosition { get; private set; }
     }
 
     /// <summary>
     /// 音声合成器です(音声出力なし)。
     /// </summary>
-    public sealed class SpeechSynthesizer : IDisposable
+    public sealed class SpeechSynthesizer
     {
         /// <summary>
         /// 標準速度(Rate 0)での 1 文字あたりの時間(ミリ秒)です。
@@ -202,17 +186,11 @@ namespace System.Speech.Synthesis
             }
         }
 
-        public void Dispose()
-        {
-            SpeakAsyncCancelAll();
-        }
-
         /// <summary>
         /// キューの読み上げ要求を順に処理します。
         /// </summary>
         private void Run(AsyncOperation operation, int generation)
         {
-            var elapsed = TimeSpan.Zero;
             while (true)
             {
                 Prompt prompt;
@@ -235,7 +213,7 @@ namespace System.Speech.Synthesis
                     prompt = queue.Peek();
                     ssml = ssmls[prompt];
                 }
-                if (!Walk(ssml, prompt, operation, generation, ref elapsed))
+                if (!Walk(ssml, prompt, operation, generation))
                 {
                     break;
                 }
@@ -247,7 +225,6 @@ namespace System.Speech.Synthesis
                     }
                     queue.Dequeue();
                     ssmls.Remove(prompt);
-                    prompt.IsCompleted = true;
                 }
             }
             operation.OperationCompleted();
@@ -256,9 +233,8 @@ namespace System.Speech.Synthesis
         /// <summary>
         /// SSML を文書順にたどり、mark と語ごとにイベントを発生させます。取り消された場合は false。
         /// </summary>
-        private bool Walk(string ssml, Prompt prompt, AsyncOperation operation, int generation, ref TimeSpan elapsed)
+        private bool Walk(string ssml, Prompt prompt, AsyncOperation operation, int generation)
         {
-            int searchFrom = 0;
             using (var reader = XmlReader.Create(new StringReader(ssml), new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore }))
             {
                 while (reader.Read())
@@ -269,7 +245,7 @@ namespace System.Speech.Synthesis
                     }
                     if (reader.NodeType == XmlNodeType.Element && reader.LocalName == "mark")
                     {
-                        var args = new BookmarkReachedEventArgs(prompt, reader.GetAttribute("name"), elapsed);
+                        var args = new BookmarkReachedEventArgs(prompt, reader.GetAttribute("name"));
                         operation.Post(_ => BookmarkReached?.Invoke(this, args), null);
                     }
                     else if (reader.NodeType == XmlNodeType.Text || reader.NodeType == XmlNodeType.CDATA)
@@ -280,16 +256,9 @@ namespace System.Speech.Synthesis
                             {
                                 return false;
                             }
-                            int position = ssml.IndexOf(word.Value, searchFrom, StringComparison.Ordinal);
-                            if (position >= 0)
-                            {
-                                searchFrom = position + word.Length;
-                            }
-                            var args = new SpeakProgressEventArgs(prompt, word.Value, position, elapsed);
+                            var args = new SpeakProgressEventArgs(prompt, word.Value);
                             operation.Post(_ => SpeakProgress?.Invoke(this, args), null);
-                            int duration = (int)(BaseMillisecondsPerChar * word.Length * Math.Pow(3.0, -rate / 10.0));
-                            elapsed += TimeSpan.FromMilliseconds(duration);
-                            Thread.Sleep(duration);
+                            Thread.Sleep((int)(BaseMillisecondsPerChar * word.Length * Math.Pow(3.0, -rate / 10.0)));
                         }
                     }
                 }

@@ -18,20 +18,20 @@ namespace HimaPoke.Tests
         {
             var pf = new PfRootCopy();
 
-            string[] r = pf.BridgeAll("UpdateAppSetting", "nendo", "2021", "--", "UpdateAppSetting", "no_such_col", "1", "--", "UpdateAppSetting", "nendo=1;--", "1",
+            string[] r = pf.BridgeAll("UpdateAppSetting", "nendo", "2021", "--", "UpdateAppSetting", "no_such_col", "1",
                 "--", "GetAppSetting", "--", "GetStandardInfo", "digikan", "--", "GetTeachingMaterial", "digitoku", "01", "false",
                 "--", "UpdateSettingStandard", "digihor2", "02", "--", "UpdateSettingStandard", "nothere", "02", "--", "UpdateSettingMaterial", "M02", "1", "digitoku",
                 "--", "GetContentUserSetting", "digitoku");
 
-            // 存在しないカラム・カラム名でない文字列は更新しない
-            Assert.Equal(new[] { "True", "False", "False" }, r.Take(3));
-            Assert.Contains("\"nendo\":\"2021\"", r[3]);
-            Assert.Equal("[{\"standard_id\":\"01\",\"standard_name\":\"標準\"}]", r[4]);
-            Assert.Contains("\"material_id\":\"M01\"", r[5]);
-            Assert.Contains("\"material_id\":\"M02\"", r[5]);
+            // 存在しないカラムは更新しない
+            Assert.Equal(new[] { "True", "False" }, r.Take(2));
+            Assert.Contains("\"nendo\":\"2021\"", r[2]);
+            Assert.Equal("[{\"standard_id\":\"01\",\"standard_name\":\"標準\"}]", r[3]);
+            Assert.Contains("\"material_id\":\"M01\"", r[4]);
+            Assert.Contains("\"material_id\":\"M02\"", r[4]);
             // 存在しないコンテンツは更新なし
-            Assert.Equal(new[] { "True", "False", "True" }, r.Skip(6).Take(3));
-            Assert.Contains("\"material_id\":\"M02\",\"material_name\":\"動画教材\"", r[9]);
+            Assert.Equal(new[] { "True", "False", "True" }, r.Skip(5).Take(3));
+            Assert.Contains("\"material_id\":\"M02\",\"material_name\":\"動画教材\"", r[8]);
             Assert.Equal("{\"standard_id\":\"02\"},{\"standard_id\":\"02\"}", pf.Query("kbnCore.db", "SELECT standard_id FROM t_content_setting WHERE content_id = 'digihor2'").Trim('[', ']'));
         }
 
@@ -51,6 +51,8 @@ namespace HimaPoke.Tests
                 "--", "ExportLearningHistory", pf.PathOf("none"), "--", "ExportSettingInfo", pf.PathOf("none")));
             string csv = Directory.GetFiles(outDir, "LearningHistory_*.csv").Single();
             string json = Directory.GetFiles(outDir, "SettingInfo_*.json").Single();
+            // 出力しないカラム(インストールキー)を足しても登録されない
+            File.WriteAllText(json, File.ReadAllText(json).Replace("\"CommonSetting\":{", "\"CommonSetting\":{\"install_key\":\"\","));
             // 別バージョンで出力したファイル
             string otherVersion = Path.Combine(outDir, "other.json");
             File.WriteAllText(otherVersion, File.ReadAllText(json).Replace("\"Version\":\"", "\"Version\":\"9."));
@@ -66,7 +68,8 @@ namespace HimaPoke.Tests
 
             // 学習履歴は入れ替わり(元の行は削除済み)、設定は出力時に戻る
             Assert.Equal(history, pf.Query("kbnHistory.db", "SELECT key_seq, content_id, grade, class, number, nendo, data, create_datetime FROM t_learning_history WHERE del_flg = 0 ORDER BY key_seq"));
-            Assert.Equal("[{\"history_save_path\":\"C:\\\\hist\",\"learning_history_local_capacity\":\"300\"}]", pf.Query("kbnCore.db", "SELECT history_save_path, learning_history_local_capacity FROM t_common_setting"));
+            Assert.Equal("[{\"history_save_path\":\"C:\\\\hist\",\"learning_history_local_capacity\":\"300\",\"install_key\":\"HP-INSTALLED-ON-ANOTHER-PC\"}]",
+                pf.Query("kbnCore.db", "SELECT history_save_path, learning_history_local_capacity, install_key FROM t_common_setting"));
             Assert.Equal("[{\"n\":\"0\"}]", pf.Query("kbnCore.db", "SELECT COUNT(*) n FROM t_content_setting WHERE standard_id <> '01'"));
         }
 

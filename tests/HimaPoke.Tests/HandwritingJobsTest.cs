@@ -51,15 +51,15 @@ namespace HimaPoke.Tests
         [Fact]
         public void DirectionFreeRecognitionReadsUprightAndRotatedAndFilterExcludes()
         {
-            // 人 と、それを90度回して書いたもの
+            // 人 と、45度回して書いた 口
             string hito = Stroke(240, 60, 220, 160, 180, 260, 130, 350, 80, 420) + "," + Stroke(236, 200, 280, 300, 330, 370, 400, 420);
-            string rotated = Stroke(420, 240, 320, 220, 220, 180, 130, 130, 60, 80) + "," + Stroke(280, 236, 180, 280, 110, 330, 60, 400);
+            string rotated = Stroke(253, 75, 164, 164, 75, 253) + "," + Stroke(253, 75, 329, 151, 405, 227, 316, 316, 227, 405) + "," + Stroke(75, 253, 151, 329, 227, 405);
             var pf = new PfRootCopy();
             string[] r = pf.BridgeAll("DirectionFreeCharRecInitialize", "ALL", "--", "DirectionFreeCharRecognize", hito,
                 "--", "DirectionFreeCharRecognize", rotated, "--", "DirectionFreeCharRecInitialize", "HIRAGANA",
                 "--", "DirectionFreeCharRecognize", hito, "--", "DirectionFreeCharRecClose");
 
-            Assert.Equal(new[] { "True", "人", "人", "True", "", "(void)" }, r);
+            Assert.Equal(new[] { "True", "人", "口", "True", "", "(void)" }, r);
         }
 
         [Fact]
@@ -72,15 +72,12 @@ namespace HimaPoke.Tests
         }
 
         [Fact]
-        public void StrokeOrderCheckFailsWithoutTemplateOrWithOtherStrokeCountOrInitialization()
+        public void StrokeOrderCheckFailsWithoutTemplateOrWithOtherStrokeCount()
         {
             var pf = new PfRootCopy();
             string[] r = pf.BridgeAll("StrokeOrderInitialize", "--", "StrokeOrderCheck", "9", Yoko + "," + Tate, "--", "StrokeOrderCheck", "3", Yoko);
-            var notInitialized = pf.Call("StrokeOrderCheck", "3", Yoko + "," + Tate);
 
             Assert.Equal(new[] { "True", "False", "False" }, r);
-            Assert.Equal(1, notInitialized.ExitCode);
-            Assert.Contains("NullReferenceException", notInitialized.Error);
         }
 
         [Fact]

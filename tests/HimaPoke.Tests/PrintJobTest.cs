@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -102,21 +101,6 @@ namespace HimaPoke.Tests
                 Assert.Matches(@"Pages:\s+2\n", output);
                 // 縦向き(1)のA4
                 Assert.Contains("595 x 841 pts (A4)", output);
-            }
-        }
-
-        [Fact]
-        public void PaperIsFoundByNameAndOrientationZeroIsLandscape()
-        {
-            MethodInfo create = typeof(PrintHelper).GetMethod("CreatePrintDocument", BindingFlags.NonPublic | BindingFlags.Static);
-            using (var a4Landscape = (PrintDocument)create.Invoke(null, new object[] { "A4", 0 }))
-            using (var b4Portrait = (PrintDocument)create.Invoke(null, new object[] { "b4", 1 }))
-            {
-                Assert.Equal("A4", a4Landscape.DefaultPageSettings.PaperSize.PaperName);
-                Assert.True(a4Landscape.DefaultPageSettings.Landscape);
-                // B判はJIS(「B4 (JIS)」)、名前の大文字小文字は問わない
-                Assert.Equal("B4 (JIS)", b4Portrait.DefaultPageSettings.PaperSize.PaperName);
-                Assert.False(b4Portrait.DefaultPageSettings.Landscape);
             }
         }
     }

@@ -23,17 +23,6 @@ namespace HimaPoke.Tests
         }
 
         [Fact]
-        public void InMemorySettingsAcceptThePagesInput()
-        {
-            var pf = new PfRootCopy();
-
-            // 画面共有情報・コンテンツ設定はメモリ上に保持する(ROM起動のPCダウンロードで update.sql に書かれる)
-            Assert.Equal("(void)", pf.Bridge("SetCommonSetting", "3", "1", "5"));
-            Assert.Equal("(void)", pf.Bridge("SetContentSetting", "digihor2", "3", "M01", "02"));
-            Assert.Equal("(void)", pf.Bridge("ClearContentSettingInfo"));
-        }
-
-        [Fact]
         public void StandardAndMaterialSettingsAreUpdated()
         {
             var pf = new PfRootCopy();

@@ -15,10 +15,12 @@ namespace HimaPoke.Tests
         {
             var pf = new PfRootCopy();
             string[] results = pf.BridgeAll("ChangeFullScreenMode", "0", "--", "ChangeFullScreenMode", "1", "--", "IsDebugMode", "--",
-                "GetStartUpMode", "--", "WriteLogFromJS", "log", "--", "isOnlineNetwork");
+                "GetStartUpMode", "--", "WriteLogFromJS", "ページのログ", "--", "isOnlineNetwork");
 
             // 画面モードはフォームだけが持つので、例外なく切り替わることを見る。起動モードは通常起動(ROMでない)
             Assert.Equal(new[] { "(void)", "(void)", "False", "1", "(void)", NetworkInterface.GetIsNetworkAvailable().ToString() }, results);
+            // ページのログはビューアーのログに書かれる
+            Assert.Contains(Directory.GetFiles(pf.PathOf("logs")), f => File.ReadAllText(f).Contains("ページのログ"));
         }
 
         [Fact]
@@ -78,11 +80,12 @@ namespace HimaPoke.Tests
             using (new ContentServer())
             {
                 string[] results = pf.BridgeAll("GetNotificationVersionFilePath", "--", "GetYearlyUpdateNotificationVersionFilePath", "--",
-                    "CheckNotificationDBVersion", "--", "GetYearlyUpdasteNotificationDBVersion", "--",
+                    "CheckNotificationDBVersion", "--", "GetYearlyUpdasteNotificationDBVersion", "--", "GetServerPushNotification", "--",
                     "UpdateNotificationVersion", version, "--", "UpdateYearlyNotificationVersion", yearlyVersion, "--",
-                    "CheckNotificationDBVersion", "--", "GetYearlyUpdasteNotificationDBVersion");
-                Assert.Equal(new[] { pf.PathOf("tmp2", "notification.txt"), pf.PathOf("tmp2", "yearly_notification.txt"), "0", "0",
-                    "(void)", "(void)", version, yearlyVersion }, results);
+                    "CheckNotificationDBVersion", "--", "GetYearlyUpdasteNotificationDBVersion", "--", "GetServerPushNotification");
+                // お知らせは通知済みのバージョンとサーバのバージョンが違うときだけ
+                Assert.Equal(new[] { pf.PathOf("tmp2", "notification.txt"), pf.PathOf("tmp2", "yearly_notification.txt"), "0", "0", "True",
+                    "(void)", "(void)", version, yearlyVersion, "False" }, results);
                 Assert.Equal(version, File.ReadAllText(results[0]).Trim());
                 Assert.Equal(yearlyVersion, File.ReadAllText(results[1]).Trim());
 

@@ -13,10 +13,11 @@ namespace HimaPoke.Tests
     /// </summary>
     public class UpdaterTest
     {
-        /// <summary>PFROOTの複製をAppDataとしてUpdaterを起動する。</summary>
-        private static int RunUpdater(string appData)
+        /// <summary>PFROOTの複製のUpdaterを起動する(AppDataは指定がなければPFROOTの複製)。</summary>
+        private static int RunUpdater(string pfRoot, string appData = null)
         {
-            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(appData, "bin", "updater", "HimaPokeUpdate.exe") + "\" \"" + appData + "\"")
+            appData = appData ?? pfRoot;
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(pfRoot, "bin", "updater", "HimaPokeUpdate.exe") + "\" \"" + appData + "\"")
             {
                 UseShellExecute = false,
             };
@@ -24,7 +25,10 @@ namespace HimaPoke.Tests
             using (Process process = Process.Start(info))
             {
                 process.WaitForExit();
-                Assert.Equal(process.ExitCode.ToString(), File.ReadAllText(Path.Combine(appData, "tmp", "HimaPokeUpdateResult.txt")));
+                if (Directory.Exists(appData))
+                {
+                    Assert.Equal(process.ExitCode.ToString(), File.ReadAllText(Path.Combine(appData, "tmp", "HimaPokeUpdateResult.txt")));
+                }
                 return process.ExitCode;
             }
         }
@@ -64,6 +68,13 @@ namespace HimaPoke.Tests
 
             Assert.Equal(1, RunUpdater(appData));
             Assert.Equal("", LocalVersions(appData));
+        }
+
+        [Fact]
+        public void MissingAppDataEndsWithError()
+        {
+            string pfRoot = new PfRootCopy().Root;
+            Assert.Equal(9, RunUpdater(pfRoot, Path.Combine(pfRoot, "no", "such")));
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Ionic.Zip;
 using PF.Model;
@@ -28,6 +27,14 @@ namespace PF.Logic
         /// 削除種別：認証情報・標準/教材設定も初期化する(返却)
         /// </summary>
         private const string DELETE_TYPE_RETURN = "2";
+
+        /// <summary>
+        /// 設定情報ファイルに出力・登録する共通設定(t_common_setting)のカラム
+        /// </summary>
+        private static readonly string[] SETTING_INFO_COLUMNS = {
+            "mode", "grade", "class", "number", "history_type", "history_save_type", "history_save_path", "terminal_type",
+            "teacher_terminal_type", "user_change_type", "use_place_type", "nendo", "display_unapproved_content",
+            "app_setting_auth_code", "teacher_mode_auth_code", "learning_history_local_capacity", "yearly_update_notification_flg" };
 
         #region 設定情報の取得・更新
 
@@ -51,12 +58,6 @@ namespace PF.Logic
             try
             {
                 logger.Start();
-
-                // カラム名として使用できない文字列は更新しない
-                if (String.IsNullOrEmpty(column) || !Regex.IsMatch(column, "^[A-Za-z_][A-Za-z0-9_]*$"))
-                {
-                    return false;
-                }
 
                 StringBuilder query = new StringBuilder();
                 query.AppendLine("UPDATE t_common_setting ");
@@ -496,10 +497,6 @@ namespace PF.Logic
                 return 2;
             }
             List<string> columns = lines[1];
-            if (columns.Any(c => !Regex.IsMatch(c, "^[a-z_]+$")))
-            {
-                return 1;
-            }
 
             string sql = "INSERT INTO t_learning_history (" + String.Join(",", columns) + ") VALUES (" + String.Join(",", columns.Select(c => "?")) + ")";
             DbConnection conn = CommonUtil.GetLocalHistoryDbConnection();
@@ -543,9 +540,7 @@ namespace PF.Logic
 
             StringBuilder query = new StringBuilder();
             query.AppendLine("SELECT ");
-            query.AppendLine("    mode, grade, class, number, history_type, history_save_type, history_save_path, terminal_type");
-            query.AppendLine("   ,teacher_terminal_type, user_change_type, use_place_type, nendo, display_unapproved_content");
-            query.AppendLine("   ,app_setting_auth_code, teacher_mode_auth_code, learning_history_local_capacity, yearly_update_notification_flg");
+            query.AppendLine("    " + String.Join(", ", SETTING_INFO_COLUMNS));
             query.AppendLine(" FROM t_common_setting");
             string common = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), query.ToString(), null);
 
@@ -598,8 +593,8 @@ namespace PF.Logic
                 return 2;
             }
 
-            // 共通設定
-            foreach (KeyValuePair<string, string> item in info.CommonSetting)
+            // 共通設定(出力したカラムのみ)
+            foreach (KeyValuePair<string, string> item in info.CommonSetting.Where(i => SETTING_INFO_COLUMNS.Contains(i.Key)))
             {
                 UpdateAppSetting(item.Key, item.Value);
             }

@@ -115,18 +115,18 @@ namespace PF.Util
         /// <returns>true:成功 false:失敗</returns>
         public bool DownloadFile(string src, string dst, bool isNoCache)
         {
-            return DownloadFile(src, dst, isNoCache, null);
+            return DownloadFile(src, dst, isNoCache, false);
         }
 
         /// <summary>
-        /// ファイルをダウンロードする。進捗通知がある場合はキャンセルを受け付ける
+        /// ファイルをダウンロードする
         /// </summary>
         /// <param name="src">取得元のURLまたはパス</param>
         /// <param name="dst">保存先のパス</param>
         /// <param name="isNoCache">キャッシュを使わず常に取得する場合、true</param>
-        /// <param name="progress">進捗(%)の通知先</param>
+        /// <param name="isCancelable">キャンセルを受け付ける場合、true</param>
         /// <returns>true:成功 false:失敗・キャンセル</returns>
-        private bool DownloadFile(string src, string dst, bool isNoCache, Action<int> progress)
+        private bool DownloadFile(string src, string dst, bool isNoCache, bool isCancelable)
         {
             try
             {
@@ -153,30 +153,18 @@ namespace PF.Util
                     using (Stream input = client.OpenRead(src))
                     using (FileStream output = new FileStream(dst, FileMode.Create, FileAccess.Write))
                     {
-                        long totalSize;
-                        long.TryParse(client.ResponseHeaders[HttpResponseHeader.ContentLength], out totalSize);
-                        long readSize = 0;
-                        int percent = -1;
                         byte[] buffer = new byte[81920];
                         int count;
                         while ((count = input.Read(buffer, 0, buffer.Length)) > 0)
                         {
                             // キャンセルされた場合は中断
-                            if (progress != null && isCancel)
+                            if (isCancelable && isCancel)
                             {
                                 logger.Info("ダウンロードがキャンセルされました");
                                 return false;
                             }
 
                             output.Write(buffer, 0, count);
-                            readSize += count;
-
-                            // 進捗が変わったら通知
-                            if (progress != null && totalSize > 0 && percent != (int)(readSize * 100 / totalSize))
-                            {
-                                percent = (int)(readSize * 100 / totalSize);
-                                progress(percent);
-                            }
                         }
                     }
                 }
@@ -202,7 +190,7 @@ namespace PF.Util
 
         /// <summary>
         /// コンテンツ・サブコンテンツをダウンロードして展開し、インストール情報を登録する
-        /// 処理は非同期で行い、進捗と終了は画面に通知する
+        /// 処理は非同期で行い、終了は画面に通知する
         /// </summary>
         /// <param name="downloadInfoQueue">ダウンロード情報</param>
         /// <param name="contentRootPath">インストール済みコンテンツのルートパス</param>
@@ -231,7 +219,6 @@ namespace PF.Util
                         while (isSuccess && !isCancel && downloadInfoQueue.Count > 0)
                         {
                             di = downloadInfoQueue.Dequeue();
-                            DownloadInfo current = di;
                             if (versionInfoList == null)
                             {
                                 versionInfoList = di.IsVersionUp ? GetServerVersionInfo() : GetDistributedVersionInfo();
@@ -239,8 +226,7 @@ namespace PF.Util
 
                             // ダウンロード
                             string zipPath = Path.Combine(CommonUtil.GetAppDataDefaultUser(), "tmp2", Path.GetFileName(di.DownloadZipPath));
-                            isSuccess = DownloadFile(di.DownloadZipPath, zipPath, true, percent =>
-                                ReportToPage(wb, "pfContentDownloadProgress", current.ContentId, current.SubContentId, percent));
+                            isSuccess = DownloadFile(di.DownloadZipPath, zipPath, true, true);
 
                             // 展開・登録
                             if (isSuccess)

@@ -3300,7 +3300,7 @@ namespace PF.Logic
                             UserDbPath = UserDbPath.Replace(@"\\", @"\\\\");
 
                             //serverDBコネクション取得＋「kbnHistory＋学習者番号.db」
-                            var serverConn = DBUtil.OpenDb(@UserDbPath + Path.DirectorySeparatorChar + "kbnHistory" + number + ".db", "");
+                            var serverConn = DBUtil.OpenDb(@UserDbPath + "\\" + "kbnHistory" + number + ".db", "");
                             if (serverConn == null)
                             {
                                 throw new KbnException("サーバに接続できませんでした。");

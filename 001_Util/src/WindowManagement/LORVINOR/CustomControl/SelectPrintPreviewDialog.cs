@@ -392,18 +392,25 @@ namespace PF.CustomControl {
 
             // デフォルトの印刷ボタンを再度描画(イベント再登録のため)
             ToolStrip tools = this.Controls[this.Controls.Count - 1] as ToolStrip;
-            // Mono の PrintPreviewDialog は ToolStrip ではなく ToolBar を持つため、それを非表示にする
-            if (tools == null) { foreach (Control control in this.Controls) { if (control is ToolBar) control.Visible = false; } } else {
-            ToolStripButton printDocumentButton = new ToolStripButton();
-            ToolStripSeparator printDocumentSeparator = new ToolStripSeparator();
-            printDocumentButton.Image = tools.Items[0].Image.Clone() as Image;
-            printDocumentButton.ToolTipText = tools.Items[0].ToolTipText;
-            printDocumentButton.Click += new EventHandler(printerSelectAndPrint);
-            tools.Items.RemoveAt(0);
-            tools.Items.Insert(0, printDocumentButton);
-            tools.Items.Insert(1, printDocumentSeparator);
-            // ツールバーそのものを非表示にする
-            tools.Visible = false;
+            if (tools == null) {
+                // Mono の PrintPreviewDialog は ToolStrip ではなく ToolBar を持つため、それを非表示にする
+                foreach (Control control in this.Controls) {
+                    if (control is ToolBar) {
+                        control.Visible = false;
+                    }
+                }
+            }
+            else {
+                ToolStripButton printDocumentButton = new ToolStripButton();
+                ToolStripSeparator printDocumentSeparator = new ToolStripSeparator();
+                printDocumentButton.Image = tools.Items[0].Image.Clone() as Image;
+                printDocumentButton.ToolTipText = tools.Items[0].ToolTipText;
+                printDocumentButton.Click += new EventHandler(printerSelectAndPrint);
+                tools.Items.RemoveAt(0);
+                tools.Items.Insert(0, printDocumentButton);
+                tools.Items.Insert(1, printDocumentSeparator);
+                // ツールバーそのものを非表示にする
+                tools.Visible = false;
             }
 
             PrintDocument printDocument = new PrintDocument();
