@@ -302,6 +302,7 @@ namespace TorneTec.Model
             {
                 IsBusy = true;
                 await _mediaRecording.StopAsync();
+                await _mediaRecording.FinishAsync();
 
                 CreateThumbnail();
 
@@ -356,6 +357,7 @@ namespace TorneTec.Model
 
             RenderTargetBitmap bmp = new RenderTargetBitmap((int)width, (int)height, 96, 96, PixelFormats.Pbgra32);
             bmp.Render(drawingVisual);
+            imagePlayer.Close();
 
             // 動画からキャプチャしたサムネイル画像を保存
 

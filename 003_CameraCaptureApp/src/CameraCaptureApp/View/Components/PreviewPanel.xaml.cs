@@ -205,11 +205,15 @@ namespace TorneTec.View.Components {
             }
         }
 
+        private bool _isTimerUpdating;
         private void Timer_Tick(object sender, EventArgs e) {
             if (this.IsSliderDragging)
                 return;
 
+            // 再生位置をスライダーに表示する(この更新ではシークしない)
+            this._isTimerUpdating = true;
             this.MediaSlider.Value = this.PreviewElement.Position.TotalSeconds;
+            this._isTimerUpdating = false;
 
             if (BindingOperations.IsDataBound(this, IsPreviewingProperty))
                 this.SetCurrentValue(PositionProperty, this.PreviewElement.Position);
@@ -260,7 +264,8 @@ namespace TorneTec.View.Components {
         }
 
         private void MediaSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e) {
-            this.Position = TimeSpan.FromSeconds(e.NewValue);
+            if (!this._isTimerUpdating)
+                this.Position = TimeSpan.FromSeconds(e.NewValue);
         }
 
         private void MediaSlider_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e) {

@@ -21,7 +21,7 @@ namespace TorneTec.Model
 
             using (var sr = new System.IO.StreamReader(filePath, System.Text.Encoding.GetEncoding("UTF-8")))
             {
-                jsonValue = sr.ReadToEnd().Replace("\\", string.Empty);
+                jsonValue = sr.ReadToEnd();
             }
 
             var serializer = new DataContractJsonSerializer(typeof(T));
