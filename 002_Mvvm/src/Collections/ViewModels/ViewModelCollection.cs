@@ -26,6 +26,9 @@ namespace Mvvm.ComponentModel
                     case NotifyCollectionChangedAction.Move:
                         Invoke(() => collection.Move(e.OldStartingIndex, e.NewStartingIndex));
                         break;
+                    case NotifyCollectionChangedAction.Replace:
+                        Invoke(() => collection[e.NewStartingIndex] = CreateViewModel(((TModel)e.NewItems[0]), converter));
+                        break;
                     case NotifyCollectionChangedAction.Reset:
                         Invoke(collection.Clear);
                         break;
@@ -56,6 +59,9 @@ namespace Mvvm.ComponentModel
                     case NotifyCollectionChangedAction.Move:
                         Invoke(() => collection.Move(e.OldStartingIndex, e.NewStartingIndex));
                         break;
+                    case NotifyCollectionChangedAction.Replace:
+                        Invoke(() => collection[e.NewStartingIndex] = CreateViewModel(((TModel)e.NewItems[0]), converter));
+                        break;
                     case NotifyCollectionChangedAction.Reset:
                         Invoke(collection.Clear);
                         break;
@@ -85,6 +91,9 @@ namespace Mvvm.ComponentModel
                         break;
                     case NotifyCollectionChangedAction.Move:
                         Invoke(() => collection.Move(e.OldStartingIndex, e.NewStartingIndex));
+                        break;
+                    case NotifyCollectionChangedAction.Replace:
+                        Invoke(() => collection[e.NewStartingIndex] = CreateViewModel(((TModel)e.NewItems[0]), converter));
                         break;
                     case NotifyCollectionChangedAction.Reset:
                         Invoke(collection.Clear);
