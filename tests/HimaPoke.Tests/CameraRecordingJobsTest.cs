@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -100,11 +101,21 @@ namespace HimaPoke.Tests
         public void CameraStartWritesTheTagsForTheOpenContent()
         {
             var pf = new PfRootCopy();
-            pf.Execute("kbnCore.db", "UPDATE t_content_setting SET content_root_path = '" + pf.PathOf("Contents", "digikan") + "' WHERE content_id = 'digikan'");
+            pf.Execute("kbnCore.db", "UPDATE t_content_setting SET content_root_path = '" + pf.PathOf("Contents", "digi kan") + "' WHERE content_id = 'digikan'");
 
             // MediaCapture.exe(Windowsのプログラム)はこの複製に無いので、起動の準備までを行い0を返す
             Assert.Equal(new[] { "(void)", "0" }, pf.BridgeAll("StubSetContentInfo", "digikan", "1", "--", "startCameraRec", "{\"category\":[\"理科\"]}", "1"));
             Assert.Equal("{\"category\":[\"理科\"]}", File.ReadAllText(Path.Combine(Tmp2, "tag.json")));
+
+            // 録画アプリの代わりに引数を書き出すスクリプト: 空白を含むパスも1つの引数で渡る
+            // (終了時のアイコン削除はページを呼ぶため、ここではページの無い例外で終了コードは0になる)
+            Directory.CreateDirectory(pf.PathOf("ExExe", "Camera"));
+            File.WriteAllText(pf.PathOf("ExExe", "Camera", "MediaCapture.exe"), "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$(dirname \"$0\")/args.txt\"\n");
+            Process.Start("chmod", "+x \"" + pf.PathOf("ExExe", "Camera", "MediaCapture.exe") + "\"").WaitForExit();
+            pf.BridgeAll("StubSetContentInfo", "digikan", "1", "--", "startCameraRec", "{}", "1");
+            string[] args = File.ReadAllLines(pf.PathOf("ExExe", "Camera", "args.txt"));
+            Assert.Equal(new[] { "digikan", pf.PathOf("Contents", "digi kan", "CameraMovie"), pf.PathOf("Database", "kbnCamera.db") }, args.Take(3));
+            Assert.Equal(5, args.Length);
         }
     }
 }

@@ -72,6 +72,7 @@ namespace HimaPoke.Tests
             File.WriteAllText(history, "jpg");
             pf.Bridge("DeleteImageFile", history);
             pf.Bridge("DeleteImageFile", pf.PathOf("tmp2", "10.png"));
+            pf.Bridge("DeleteImageFile", pf.PathOf("HistoryData", "..", "tmp2", "10.png"));
             Assert.False(File.Exists(history));
             Assert.True(File.Exists(pf.PathOf("tmp2", "10.png")));
         }
@@ -124,6 +125,21 @@ namespace HimaPoke.Tests
             Assert.EndsWith(".html", output);
             Assert.Equal("<p>教材</p>", File.ReadAllText(output));
             Assert.Equal(1, pf.Call("DecryptFile", pf.PathOf("web", "none.html")).ExitCode);
+        }
+
+        [Fact]
+        public void EncryptedFolderIsDecryptedFileByFile()
+        {
+            string dir = TestPaths.TempDir();
+            Directory.CreateDirectory(Path.Combine(dir, "src", "sub"));
+            File.WriteAllText(Path.Combine(dir, "src", "a.txt"), "あいう");
+            File.WriteAllText(Path.Combine(dir, "src", "sub", "b.txt"), "かきく");
+
+            // フォルダの暗号化と複合化は下のフォルダ構成とファイル名を保つ
+            Assert.True(PF.Util.CommonUtil.FileEncryptByFolder(Path.Combine(dir, "src"), Path.Combine(dir, "enc"), "pass1"));
+            Assert.True(PF.Util.CommonUtil.FileDecryptByFolder(Path.Combine(dir, "enc"), Path.Combine(dir, "dec"), "pass1"));
+            Assert.Equal("あいう", File.ReadAllText(Path.Combine(dir, "dec", "a.txt")));
+            Assert.Equal("かきく", File.ReadAllText(Path.Combine(dir, "dec", "sub", "b.txt")));
         }
     }
 }

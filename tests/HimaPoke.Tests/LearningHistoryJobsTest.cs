@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace HimaPoke.Tests
@@ -94,6 +98,54 @@ namespace HimaPoke.Tests
             // 別の端末(ローカルに履歴が無い)ではサーバから読み込む
             pf.Execute("kbnHistory.db", "DELETE FROM t_learning_history");
             Assert.Contains("\"content_id\":\"digikan\",\"grade\":\"3\",\"class\":\"1\",\"number\":\"5\"", pf.Bridge("LoadRecoveryPoint", "3", "1", "5", "", "1", "2", "digikan"));
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (DateTime until = DateTime.Now.AddSeconds(30); DateTime.Now < until; Thread.Sleep(500))
+            {
+                if (condition())
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        [Fact]
+        public void FailedSyncKeepsRowsUnsyncedAndTheNextIntervalSendsThem()
+        {
+            var pf = new PfRootCopy();
+            File.Copy(pf.PathOf("Database", "kbnHistory.db"), pf.PathOf("empty.db"));
+            string setting = pf.PathOf("Xml", "platform-setting.xml");
+            File.WriteAllText(setting, File.ReadAllText(setting).Replace("<historySynchronizeInterval>60<", "<historySynchronizeInterval>1<"));
+            // 学習者のサーバDBが空のファイル(履歴の表が無い)なので、送信に失敗する
+            Directory.CreateDirectory(pf.PathOf("server", "0301"));
+            File.WriteAllText(pf.PathOf("server", "0301", "kbnHistory5.db"), "");
+            pf.Execute("kbnCore.db", "UPDATE t_common_setting SET history_save_type = 2, history_save_path = '" + pf.PathOf("server", "kbnHistory.db") + "'");
+            pf.Bridge("SaveRecoveryPoint", "3", "1", "5", "1", "{\"page\":12}", "digikan");
+
+            var info = new ProcessStartInfo("mono", "\"" + pf.PathOf("bin", "viewer", "PF.exe") + "\"") { UseShellExecute = false, WorkingDirectory = pf.PathOf("bin", "viewer") };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (Process viewer = Process.Start(info))
+            {
+                try
+                {
+                    // 失敗はログに残り、行は未同期のまま、ロックファイルは消える
+                    Assert.True(WaitFor(() => Directory.GetFiles(pf.PathOf("logs")).Any(f => File.ReadAllText(f).Contains("insdb.t_learning_history"))));
+                    Assert.Equal("[{\"sync_flg\":\"0\"}]", pf.Query("kbnHistory.db", "SELECT sync_flg FROM t_learning_history"));
+                    Assert.True(WaitFor(() => !File.Exists(pf.PathOf("server", "0301", "dblock5.txt"))));
+
+                    // サーバDBが直ると、起動中のビューアーの次の同期で送られる
+                    File.Copy(pf.PathOf("empty.db"), pf.PathOf("server", "0301", "kbnHistory5.db"), true);
+                    Assert.True(WaitFor(() => pf.Query("kbnHistory.db", "SELECT sync_flg FROM t_learning_history") == "[{\"sync_flg\":\"1\"}]"));
+                    Assert.Equal("[{\"content_id\":\"digikan\"}]", pf.Query(Path.Combine("..", "server", "0301", "kbnHistory5.db"), "SELECT content_id FROM t_learning_history"));
+                }
+                finally
+                {
+                    viewer.Kill();
+                }
+            }
         }
     }
 }

@@ -44,6 +44,7 @@ namespace HimaPoke.Tests
             string cwd = Directory.GetCurrentDirectory();
             Exception error = null;
             bool previewOpened = false;
+            int previewLeft = 0, operationAreaRight = 0;
 
             var thread = new Thread(() =>
             {
@@ -59,6 +60,11 @@ namespace HimaPoke.Tests
                         {
                             timer.Stop();
                             previewOpened = true;
+                            // プレビューは画面の倍率で広げた操作エリアの右に置かれる
+                            previewLeft = ((PrintPreviewDialog)dialog).PrintPreviewControl.Left;
+                            operationAreaRight = ((Control)dialog.GetType().GetField("operationArea", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Right;
+                            // 部数を消したままの印刷は1部
+                            ((TextBox)dialog.GetType().GetField("tbCopyCount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).Text = "";
                             // プレビューの「印刷」ボタン
                             dialog.GetType().GetMethod("pbPrint_Click", BindingFlags.NonPublic | BindingFlags.Instance)
                                 .Invoke(dialog, new object[] { null, EventArgs.Empty });
@@ -83,6 +89,7 @@ namespace HimaPoke.Tests
             Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "印刷プレビューが閉じない");
             Assert.Null(error);
             Assert.True(previewOpened);
+            Assert.True(previewLeft >= operationAreaRight, previewLeft + " < " + operationAreaRight);
 
             // cups-pdf が書き出したPDFのページ数
             string pdf = null;

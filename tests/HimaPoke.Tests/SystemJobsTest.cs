@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.NetworkInformation;
 using Xunit;
@@ -96,6 +97,14 @@ namespace HimaPoke.Tests
                 Assert.Equal("", pf.Bridge("GetNotificationVersionFilePath"));
                 Assert.False(File.Exists(pf.PathOf("tmp2", "missing.txt")));
             }
+        }
+
+        [Fact]
+        public void StartupParametersAreHandedOnAsJson()
+        {
+            // ひまわり先生に渡す起動引数(GetPelbeniaSenseiParam)は値の引用符や \ もJSONとして読める
+            string json = PF.Util.CommonUtil.ConvertDic2Json(new Dictionary<string, string> { { "contentId", "digikan" }, { "memo", "C:\\教材 \"1\"" } });
+            Assert.Equal("{\"contentId\": \"digikan\",\"memo\": \"C:\\\\教材 \\\"1\\\"\"}", json);
         }
 
         [Fact]

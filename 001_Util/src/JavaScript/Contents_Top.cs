@@ -461,9 +461,6 @@ namespace PF.Util
                                       paperName, paperFitType);
 
 
-                // 印刷中ダイアログを閉じる
-                wbb.Document.GetElementById("kbnPrintDialogBackGound").OuterHtml = "";
-
                 afterProcess();
 
             }

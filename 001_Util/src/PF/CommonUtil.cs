@@ -312,7 +312,7 @@ namespace PF.Util
 
             foreach (KeyValuePair<string, string> item in dic)
             {
-                jsonStr.AppendFormat("\"{0}\": \"{1}\",", item.Key, item.Value);
+                jsonStr.AppendFormat("\"{0}\": {1},", item.Key, JsonConvert.ToString(item.Value));
             }
 
             // 末尾にある余分な「,」を除去する
@@ -378,7 +378,7 @@ namespace PF.Util
                     {
                         Directory.CreateDirectory(dir);
                     }
-                    FileDecrypt(filePath, dir, password);
+                    FileDecrypt(filePath, d.FullName, password);
                 });
             return true;
         }
@@ -1190,7 +1190,7 @@ namespace PF.Util
         /// <param name="path">判定するパス</param>
         /// <param name="folder">基準フォルダ</param>
         /// <returns>true:フォルダ配下 false:フォルダ外</returns>
-        private static bool IsPathInFolder(string path, string folder)
+        internal static bool IsPathInFolder(string path, string folder)
         {
             string baseFolder = Path.GetFullPath(folder);
             if (!baseFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
@@ -2109,7 +2109,7 @@ namespace PF.Util
             System.Drawing.Bitmap bmpReturn = null;
             MemoryStream ms = new MemoryStream(ConvertFromBase64String(base64String));
             ms.Position = 0;
-            bmpReturn = (Bitmap)System.Drawing.Image.FromStream(ms);
+            bmpReturn = new Bitmap(System.Drawing.Image.FromStream(ms));
             ms.Close();
             return bmpReturn;
 

@@ -84,7 +84,7 @@ namespace PF.Util
             for (int i = externalProcessList.Count - 1; i >= 0; i--)
             {
                 // ストップウォッチプロセスが終了した場合の処理
-                if (stopWatchProcess != null && externalProcessList[i].Id == stopWatchProcess.Id)
+                if (stopWatchProcess != null && externalProcessList[i].Id == stopWatchProcess.Id && wk.Id == stopWatchProcess.Id)
                 {
 
                     // ストップウォッチの終了に対応する決められたJavaScriptメソッドを呼び出す
@@ -443,6 +443,7 @@ namespace PF.Util
                                         existsFlg = true;
                                         break;
                                     }
+                                    romTargetPath = null;
                                 }
                             }
                         }

@@ -143,7 +143,7 @@ namespace PF.ExternalTool
             public int cb;
             public string lpReserved;
             public string lpDesktop;
-            public int lpTitle;
+            public string lpTitle;
             public int dwX;
             public int dwY;
             public int dwXSize;
@@ -152,9 +152,9 @@ namespace PF.ExternalTool
             public int dwYCountChars;
             public int dwFillAttribute;
             public int dwFlags;
-            public int wShowWindow;
-            public int cbReserved2;
-            public byte lpReserved2;
+            public short wShowWindow;
+            public short cbReserved2;
+            public System.IntPtr lpReserved2;
             public System.IntPtr hStdInput;
             public System.IntPtr hStdOutput;
             public System.IntPtr hStdError;

@@ -40,6 +40,7 @@ namespace PF.Util
             {
                 synth.SpeakSsmlAsync(currentSsml);
                 readingSettingFlg = false;
+                return;
             }
 
             //朗読状態に応じて朗読設定を行う

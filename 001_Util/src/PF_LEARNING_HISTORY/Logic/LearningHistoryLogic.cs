@@ -1349,7 +1349,12 @@ namespace PF.Logic
                 this.isStopSyncLocalToServer = false;
                 Task.Factory.StartNew(() => {
                     while (!this.isStopSyncLocalToServer) {
-                        SyncLocalToServer();
+                        try {
+                            SyncLocalToServer();
+                        }
+                        catch (Exception) {
+                            // エラーはSyncLocalToServerで出力済み。次の間隔で再び同期する
+                        }
                         System.Threading.Thread.Sleep((int)(interval * 1000));
                     }
                 });
@@ -1448,7 +1453,7 @@ namespace PF.Logic
                         string dbPath = CommonUtil.GetFullPathForPF("..\\..\\Database\\kbnHistory.db");
                         File.Copy(dbPath,UserDbPath + "\\kbnHistory" + item.Number + ".db", true);
 
-                        FileInfo dbCopyFile = new FileInfo(dbPath);
+                        FileInfo dbCopyFile = new FileInfo(UserDbPath + "\\kbnHistory" + item.Number + ".db");
                         if ((dbCopyFile.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
                         {
                             dbCopyFile.Attributes = FileAttributes.Normal;
@@ -1460,11 +1465,16 @@ namespace PF.Logic
                         //ロックファイルを作成する
                         if (CommonUtil.EditLockFile(UserDbPath, item.Number, true))
                         {
-                            //ローカルからサーバーに新規登録・更新
-                            InsertServerHistory(localConn, UserDbPath + Path.DirectorySeparatorChar + "kbnHistory" + item.Number + ".db", item.Grade, item.Class, item.Number);
-                            UpdateServerHistory(localConn, UserDbPath + Path.DirectorySeparatorChar + "kbnHistory" + item.Number + ".db", item.Grade, item.Class, item.Number);
-
-                            CommonUtil.EditLockFile(UserDbPath, item.Number, false);
+                            try
+                            {
+                                //ローカルからサーバーに新規登録・更新
+                                InsertServerHistory(localConn, UserDbPath + Path.DirectorySeparatorChar + "kbnHistory" + item.Number + ".db", item.Grade, item.Class, item.Number);
+                                UpdateServerHistory(localConn, UserDbPath + Path.DirectorySeparatorChar + "kbnHistory" + item.Number + ".db", item.Grade, item.Class, item.Number);
+                            }
+                            finally
+                            {
+                                CommonUtil.EditLockFile(UserDbPath, item.Number, false);
+                            }
                             break;
                         }
                         else
@@ -1843,21 +1853,28 @@ namespace PF.Logic
                 {
                     while (true)
                     {
-                        contentId = BridgeContent.GetInstance().OpenContentId;
-                        if (!String.IsNullOrEmpty(contentId))
+                        try
                         {
-                            if (commonInfo == null || contentId != oldContentId)
+                            contentId = BridgeContent.GetInstance().OpenContentId;
+                            if (!String.IsNullOrEmpty(contentId))
                             {
-                                commonInfo = CommonUtil.GetCommonInfo();
+                                if (commonInfo == null || contentId != oldContentId)
+                                {
+                                    commonInfo = CommonUtil.GetCommonInfo();
+                                }
+                                if (commonInfo.HistoryType == 1//サーバー保存状態
+                                    && commonInfo.HistorySaveType == 2 //学習履歴を共有
+                                    && !String.IsNullOrEmpty(GetForceLogoutInfo(contentId, commonInfo.Grade, commonInfo.Clazz, commonInfo.Number, true)))
+                                {
+                                    BridgeContent.GetInstance().ExecuteForceLogoutScript();
+                                    this.DeleteForceLogoutInfo(contentId, commonInfo.Grade, commonInfo.Clazz, commonInfo.Number);
+                                }
+                                oldContentId = contentId;
                             }
-                            if (commonInfo.HistoryType == 1//サーバー保存状態
-                                && commonInfo.HistorySaveType == 2 //学習履歴を共有
-                                && !String.IsNullOrEmpty(GetForceLogoutInfo(contentId, commonInfo.Grade, commonInfo.Clazz, commonInfo.Number, true)))
-                            {
-                                BridgeContent.GetInstance().ExecuteForceLogoutScript();
-                                this.DeleteForceLogoutInfo(contentId, commonInfo.Grade, commonInfo.Clazz, commonInfo.Number);
-                            }
-                            oldContentId = contentId;
+                        }
+                        catch (Exception)
+                        {
+                            // 監視を続け、次の間隔で再び確認する
                         }
                         System.Threading.Thread.Sleep((int)(interval * 1000));
                     }
@@ -2635,6 +2652,7 @@ namespace PF.Logic
             catch (Exception)
             {
                 transaction.Rollback();
+                throw;
             }
             finally
             {
@@ -2741,6 +2759,7 @@ namespace PF.Logic
             catch (Exception)
             {
                 transaction.Rollback();
+                throw;
             }
             finally
             {
@@ -3307,6 +3326,7 @@ namespace PF.Logic
                             }
                             //学習履歴取得
                             var json = ExecuteLoadHistoryQuery(serverConn, String.Empty, contentId, grade, clazz, number, studyDate, period, dataType, true, nendo);
+                            DBUtil.CloseDb(serverConn);
 
                             var serverHistoryList = new List<LearningHistory>();
                             if (!string.IsNullOrEmpty(json))

@@ -490,7 +490,7 @@ namespace PF.Util
 
                 // 引数で渡されたファイルパスが
                 // 学習履歴フォルダ以下を指定していることを確認
-                if (imagePath.StartsWith(histryPath))
+                if (CommonUtil.IsPathInFolder(imagePath, histryPath))
                 {
                     // 対応ファイルが存在したら削除
                     if (System.IO.File.Exists(imagePath))

@@ -88,7 +88,7 @@ namespace PF.CustomControl {
                 PrinterSettings printerSettings;
                 printerSettings = new PrinterSettings();
                 printerSettings.PrinterName = cbPrinter.SelectedItem.ToString();
-                printerSettings.Copies = short.Parse(tbCopyCount.Text);
+                printerSettings.Copies = short.TryParse(tbCopyCount.Text, out short copies) ? copies : (short)1;
                 printerSettings.MinimumPage = 1;
                 printerSettings.MaximumPage = this.totalPageCount;
                 printerSettings.FromPage = printerSettings.MinimumPage;
@@ -162,7 +162,7 @@ namespace PF.CustomControl {
             PrinterSettings printerSettings;
             printerSettings = new PrinterSettings();
             printerSettings.PrinterName = cbPrinter.SelectedItem.ToString();
-            printerSettings.Copies = short.Parse(tbCopyCount.Text);
+            printerSettings.Copies = short.TryParse(tbCopyCount.Text, out short copies) ? copies : (short)1;
             var landscape = Document.DefaultPageSettings.Landscape;
             Document.PrinterSettings = printerSettings;
 
@@ -385,8 +385,8 @@ namespace PF.CustomControl {
             // 印刷関連設定部分
             panelControl.Anchor = AnchorStyles.None;
             operationArea.Width = (int) Math.Round(OperationAreaWidth * screenMagnification, MidpointRounding.AwayFromZero);
-            panelControl.Size = new Size(width - (OperationAreaWidth + 4), height - 8);
-            panelControl.Location = new Point(213, 4);
+            panelControl.Size = new Size(width - (operationArea.Width + 4), height - 8);
+            panelControl.Location = new Point(operationArea.Width + 1, 4);
             panelControl.AutoSize = true;
             panelControl.BackColor = ColorTranslator.FromHtml("#4D4D4D");
 

@@ -73,10 +73,10 @@ namespace PF
             this.isAlreadyDocumentComplated = false;
             if (webStartupPathList.Contains(e.Url.ToString()))
             {
+                // 読み込み完了(wbb_DocumentCompleted)が表示より先でも同じダイアログを閉じる(表示前に閉じると破棄され表示されない)よう、ここで作る
+                onlineLoadingDialg = new CustomControl.OnlineLoadingDialog();
                 Task.Factory.StartNew(() =>
                 {
-
-                    onlineLoadingDialg = new CustomControl.OnlineLoadingDialog();
 
                     // 読み込み中だと１秒以下で表示されていてもすぐに閉じられてしまうので、
                     // １秒待ってから表示する

@@ -191,7 +191,7 @@ namespace PF.Util
 
           string[] cameraArgs = { openContentId, movieSaveFolder, dbPath, jsonPath, returnFlg.ToString() };
 
-          string args = String.Join(" ", cameraArgs);
+          string args = String.Join(" ", cameraArgs.Select(arg => "\"" + arg + "\""));
           //FullPathやDir変更に引きずられるのでカレントにしてます。
           //カレントも絶対パスにしないとRELEASE版でのコールがうまく動作しないため。
           string exeFile = Path.GetFullPath(@"..\..\ExExe\Camera\MediaCapture.exe");
