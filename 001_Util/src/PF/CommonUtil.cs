@@ -2109,7 +2109,10 @@ namespace PF.Util
             System.Drawing.Bitmap bmpReturn = null;
             MemoryStream ms = new MemoryStream(ConvertFromBase64String(base64String));
             ms.Position = 0;
-            bmpReturn = new Bitmap(System.Drawing.Image.FromStream(ms));
+            using (System.Drawing.Image image = System.Drawing.Image.FromStream(ms))
+            {
+                bmpReturn = new Bitmap(image);
+            }
             ms.Close();
             return bmpReturn;
 
