@@ -118,7 +118,7 @@ namespace StrokeOrderCheck
         public void Set(int num)
         {
 
-            int N = (int)Math.Pow((double)2, (double)num);
+            int N = (int)Math.Pow(2, num);
 
             G = new int[N + 1];
 
@@ -340,7 +340,7 @@ namespace StrokeOrderCheck
             List<Point> result_list = new List<Point>();
             directions = new List<int>();
             int stroke_points_count = stroke.Count;
-            double point_local_adjust = ((double)count / (double)stroke_points_count);
+            double point_local_adjust = (double)count / stroke_points_count;
 
             //調整しやすくするため，始点，終点を除くパターンにする
             List<int> point_index_buff = new List<int>();
@@ -366,8 +366,8 @@ namespace StrokeOrderCheck
                 double start_x = start_point.X;
                 double start_y = start_point.Y;
 
-                double distance_point_x = (double)(goal_point.X - start_point.X) / (double)next_vect;
-                double distance_point_y = (double)(goal_point.Y - start_point.Y) / (double)next_vect;
+                double distance_point_x = (double)(goal_point.X - start_point.X) / next_vect;
+                double distance_point_y = (double)(goal_point.Y - start_point.Y) / next_vect;
 
                 for (int j = 0; j < next_vect; j++)//ある始点からゴールまでのベクトルの本数分だけまわる
                 {
@@ -410,21 +410,20 @@ namespace StrokeOrderCheck
 
             double rate = 0;
 
-            MatchingStrokeOrder match = new MatchingStrokeOrder();
-            Rectangle tehon_rec = match.GetStrokeRectangle2(tehon_pat);
-            Rectangle input_rec = match.GetStrokeRectangle2(input_pat);
+            Rectangle tehon_rec = GetStrokeRectangle2(tehon_pat);
+            Rectangle input_rec = GetStrokeRectangle2(input_pat);
             double tehon_width = tehon_rec.Width;
             double tehon_height = tehon_rec.Height;
             double in_width = input_rec.Width;
             double in_height = input_rec.Height;
-            if ((double)(in_width / tehon_width) > (double)(in_height / tehon_height))
+            if (in_width / tehon_width > in_height / tehon_height)
             {
-                rate = (double)(tehon_width / in_width);
+                rate = tehon_width / in_width;
 
             }
             else
             {
-                rate = (double)(tehon_height / in_height);
+                rate = tehon_height / in_height;
             }
 
             //変形した図形の範囲を定義
@@ -433,7 +432,7 @@ namespace StrokeOrderCheck
             //縦横比を保持した入力パターン
             converted_list = ToConvertPoints(rate, input_pat);
 
-            Rectangle convert_list_rec = match.GetStrokeRectangle2(converted_list);
+            Rectangle convert_list_rec = GetStrokeRectangle2(converted_list);
 
             return MoveCenter(converted_list, convert_list_rec, frame_size);//入力パターン　非入力パターン　枠サイズ
         }
@@ -465,9 +464,9 @@ namespace StrokeOrderCheck
 
                 foreach (Point st_point in st_buffer)
                 {
-                    point.X = (int)Math.Round((double)st_point.X * rate,
+                    point.X = (int)Math.Round(st_point.X * rate,
                         MidpointRounding.AwayFromZero);
-                    point.Y = (int)Math.Round((double)st_point.Y * rate,
+                    point.Y = (int)Math.Round(st_point.Y * rate,
                         MidpointRounding.AwayFromZero);
                     result_list[result_list.Count - 1].Add(point);
                 }
@@ -657,7 +656,7 @@ namespace StrokeOrderCheck
             double x = p1.X - p2.X;
             double y = p1.Y - p2.Y;
 
-            double result = (double)Math.Pow(x * x + y * y, 0.5);
+            double result = Math.Pow(x * x + y * y, 0.5);
 
             return result;
         }
@@ -678,10 +677,10 @@ namespace StrokeOrderCheck
             }
             else
             {
-                gradient = (double)(p2.Y - p1.Y) / (double)(p2.X - p1.X);
+                gradient = (double)(p2.Y - p1.Y) / (p2.X - p1.X);
                 intercept = p1.Y - gradient * p1.X;
 
-                result = (double)((point.Y - gradient * point.X - intercept) / Math.Pow(gradient * gradient + 1, 0.5));
+                result = (point.Y - gradient * point.X - intercept) / Math.Pow(gradient * gradient + 1, 0.5);
 
                 if (result < 0)
                 {
