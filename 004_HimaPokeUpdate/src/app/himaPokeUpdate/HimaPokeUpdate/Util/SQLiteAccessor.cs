@@ -74,7 +74,7 @@ namespace PF.Util
                 XmlDictionaryWriter jsonWriter = JsonReaderWriterFactory.CreateJsonWriter(ms);
                 StringBuilder sbAll = new StringBuilder();
 
-                SQLiteCommand command = (SQLiteCommand)((SQLiteConnection)conn).CreateCommand();
+                SQLiteCommand command = ((SQLiteConnection)conn).CreateCommand();
                 command.CommandText = sql;
 
 
@@ -173,7 +173,7 @@ namespace PF.Util
             {
                 logger.Start();
 
-                SQLiteCommand command = (SQLiteCommand)((SQLiteConnection)conn).CreateCommand();
+                SQLiteCommand command = ((SQLiteConnection)conn).CreateCommand();
                 command.CommandText = sql;
 
                 //ログ出力
