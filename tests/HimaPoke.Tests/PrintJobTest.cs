@@ -15,7 +15,7 @@ namespace HimaPoke.Tests
 {
     /// <summary>
     /// 印刷: ページの画像を PrintHelper が印刷プレビューに出し、そこから CUPS の PDF プリンタ(cups-pdf)へ印刷する。
-    /// Contents_Top の Print/MultiPrint はページの文書に重ね表示を足してから PrintHelper を呼ぶが、
+    /// BridgeContent.ContentsTop の Print/MultiPrint はページの文書に重ね表示を足してから PrintHelper を呼ぶが、
     /// Mono の WebBrowser には文書が無いため、ここでは PrintHelper を直接呼ぶ。
     /// </summary>
     public class PrintJobTest
