@@ -43,7 +43,7 @@ namespace Mvvm.Windows.Controls
         /// ターゲットが持つ値です。<see cref="Binding.DoNothing"/> の値が返された場合は、バインディング システムは値を使用して処理を行わないかデフォルト値を使用します。
         /// </returns>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
-            => value is Visibility ? (((Visibility)value) == WhenTrue ? true : ((Visibility)value) == WhenFalse ? false : (object)Binding.DoNothing) : Binding.DoNothing;
+            => value is Visibility ? (((Visibility)value) == WhenTrue ? true : ((Visibility)value) == WhenFalse ? false : Binding.DoNothing) : Binding.DoNothing;
 
     }
 }
