@@ -273,21 +273,21 @@ namespace TorneTec.View.Components {
         }
 
         private void MediaSlider_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e) {
-            if (this._isPreviewing)
+            if (this._wasPlaying)
                 this.Play();
             this.IsSliderDragging = false;
         }
 
-        private bool _isPreviewing;
+        private bool _wasPlaying;
         private void MediaSlider_MouseDown(object sender, MouseButtonEventArgs e) {
-            this._isPreviewing = this.IsPlaying;
+            this._wasPlaying = this.IsPlaying;
             this.IsSliderDragging = true;
             this.Pause();
         }
 
         private void MediaSlider_MouseUp(object sender, MouseButtonEventArgs e) {
             this.IsSliderDragging = false;
-            if (this._isPreviewing)
+            if (this._wasPlaying)
                 this.Play();
         }
     }
