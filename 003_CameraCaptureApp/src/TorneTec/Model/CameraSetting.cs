@@ -6,7 +6,7 @@ namespace TorneTec.Model
 {
     sealed class CameraSetting
     {
-        private readonly string _contentName;
+        private readonly string _contentId;
         private readonly TagInfo _tagInfo;
         private readonly string _tmpFolder;
         private readonly string _mediaFolder;
@@ -16,9 +16,9 @@ namespace TorneTec.Model
         {
             var args = Environment.GetCommandLineArgs();
             if (args.Length > 1 && !args[1].StartsWith("/"))
-                _contentName = args[1];
+                _contentId = args[1];
             else
-                _contentName = "Unknown";
+                _contentId = "Unknown";
             
             // 画像データの保存先のパス
             _mediaFolder = (args.Length > 2 ? args[2] : "Unknown");
@@ -38,7 +38,7 @@ namespace TorneTec.Model
 
         public string ContentId
         {
-            get { return _contentName; }
+            get { return _contentId; }
         }
         public TagInfo TagInfo
         {
