@@ -26,14 +26,14 @@ namespace TorneTec.Model
             // DBファイルのパス
             _dbPath = (args.Length > 3 ? args[3] : "Unknown");
 
-            var fsPath = (args.Length > 4 ? args[4] : "Unknown");
+            var tagJsonPath = (args.Length > 4 ? args[4] : "Unknown");
 
             // 戻り先画面のフラグ
             _returnFlg = (args.Length > 5 ? args[5] : "Unknown");
 
-            _tmpFolder = System.IO.Path.GetDirectoryName(fsPath);
+            _tmpFolder = System.IO.Path.GetDirectoryName(tagJsonPath);
             _tagInfo = new TagInfo();
-            _tagInfo = (fsPath != "Unknown") ? CommonUtil.ConvertJsonToObject<TagInfo>(fsPath) : null;
+            _tagInfo = (tagJsonPath != "Unknown") ? CommonUtil.ConvertJsonToObject<TagInfo>(tagJsonPath) : null;
         }
 
         public string ContentId
