@@ -373,9 +373,9 @@ namespace TorneTec.Model
 
             //一度ファイルに保存してから読み込み直し、ファイルのロックを残さないようにする
 
-            using (FileStream jpgStream = new FileStream(ThumbnailFile, FileMode.Open))
+            using (FileStream pngStream = new FileStream(ThumbnailFile, FileMode.Open))
             {
-                BitmapDecoder decoder = BitmapDecoder.Create(jpgStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+                BitmapDecoder decoder = BitmapDecoder.Create(pngStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                 WriteableBitmap writeableBitmap = new WriteableBitmap(decoder.Frames[0]);
                 writeableBitmap.Freeze();
                 Thumbnail = writeableBitmap;
