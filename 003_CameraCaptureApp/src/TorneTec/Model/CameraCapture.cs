@@ -479,9 +479,7 @@ namespace TorneTec.Model
         	SaveFileName = DateTime.Now.ToString("yyyyMMddHHmmss") ?? "";
 
             var folder = await GetFolder();
-            var saveFolder = await folder.CreateFileAsync(SaveFileName + ".mp4", CreationCollisionOption.GenerateUniqueName);
-
-            return saveFolder;
+            return await folder.CreateFileAsync(SaveFileName + ".mp4", CreationCollisionOption.GenerateUniqueName);
         }
 
         async Task<IStorageFolder> GetFolder()
