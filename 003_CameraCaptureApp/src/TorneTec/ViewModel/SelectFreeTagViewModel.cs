@@ -192,9 +192,7 @@ namespace TorneTec.ViewModel
 
             // 表示エリアの最大幅 - マージンの合計 を タグの数 で割ったものがボタンの幅
             // WPFのタグのボタンに関しては、タグが縦に1列で並んでいるため高さの最大値は考えない
-            double buttonWidth = (MAX_WIDE - marginSum) / maxTagNum;
-
-            return buttonWidth;
+            return (MAX_WIDE - marginSum) / maxTagNum;
         }
 
         /// <summary>
