@@ -35,7 +35,7 @@ namespace TorneTec.View {
             DispatcherHelper.UIDispatcher = this.Dispatcher;
             await this._vm.InitializeAsync();
             if (!this._vm.HasInitialized) {
-                var result = MessageBox.Show("利用可能なカメラがありません。", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show("利用可能なカメラがありません。", "エラー", MessageBoxButton.OK, MessageBoxImage.Error);
                 this.Close();
             }
 
