@@ -355,7 +355,7 @@ namespace TorneTec.Model
                 drawingContext.DrawVideo(imagePlayer, new Rect(0, 0, width, height));
             }
 
-            RenderTargetBitmap bmp = new RenderTargetBitmap((int)width, (int)height, 96, 96, PixelFormats.Pbgra32);
+            RenderTargetBitmap bmp = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
             bmp.Render(drawingVisual);
             imagePlayer.Close();
 
