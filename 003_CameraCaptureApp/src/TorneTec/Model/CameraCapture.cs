@@ -21,6 +21,7 @@ using System.Data.SQLite;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
+using TorneTec.Constant;
 
 namespace TorneTec.Model
 {
@@ -346,8 +347,8 @@ namespace TorneTec.Model
             }
 
             double magScale = 0.936768149882904;
-            int width = (int)(854 * magScale);
-            int height = (int)(480 * magScale);
+            int width = (int)(MediaCaptureConstants.VIDEO_WIDTH * magScale);
+            int height = (int)(MediaCaptureConstants.VIDEO_HEIGHT * magScale);
 
             DrawingVisual drawingVisual = new DrawingVisual();
             using (DrawingContext drawingContext = drawingVisual.RenderOpen())
