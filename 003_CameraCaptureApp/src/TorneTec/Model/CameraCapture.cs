@@ -197,7 +197,7 @@ namespace TorneTec.Model
                 HasInitialized = false;
 
                 // 復帰フラグが立っているときは、動画保存画面から復帰しているため、復帰ファイルから前回画面情報を取得
-                if (_setting.ReturnFlg != 0 && System.IO.File.Exists(_setting.GetRestorationFilePath()))
+                if (_setting.ReturnFlg != MediaCaptureConstants.RETURN_FLAG_DEFAULT && System.IO.File.Exists(_setting.GetRestorationFilePath()))
                 {
                     RestorationInfo restInfo = CommonUtil.ConvertJsonToObject<RestorationInfo>(_setting.GetRestorationFilePath());
                     this.PeriodSelect = restInfo.PeriodTag;
