@@ -111,8 +111,8 @@ namespace PF.Util
         /// <returns></returns>
         public static bool CloseDb(DbConnection conn)
         {
-            var house = SQLiteAccessor.GetInstance();
-            house.CloseDb(conn);
+            var accessor = SQLiteAccessor.GetInstance();
+            accessor.CloseDb(conn);
             return true;
         }
 
@@ -130,8 +130,8 @@ namespace PF.Util
             }
             else
             {
-                var house = SQLiteAccessor.GetInstance();
-                return house.CreateDb(path);
+                var accessor = SQLiteAccessor.GetInstance();
+                return accessor.CreateDb(path);
             }
         }
     }
