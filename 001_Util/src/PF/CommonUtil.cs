@@ -1023,8 +1023,8 @@ namespace PF.Util
                 {
                     foreach (String name in regkey.GetSubKeyNames())
                     {
-                        RegistryKey rere = Registry.LocalMachine.OpenSubKey(regpath_u+"\\"+name, false);
-                        if (rere.GetValue("DisplayName") != null && rere.GetValue("DisplayName").ToString() == appname)
+                        RegistryKey subKey = Registry.LocalMachine.OpenSubKey(regpath_u+"\\"+name, false);
+                        if (subKey.GetValue("DisplayName") != null && subKey.GetValue("DisplayName").ToString() == appname)
                         {
                             MessageBox.Show("前年度版のひまわりポケットがインストールされている場合は、オンラインで年度更新していただくか，前年度版のひまわりポケットを削除してから，再度ROMからの起動をお試しください。" + Environment.NewLine + "当年度のひまわりポケットをインストールしている場合は、インストール済みの「ひまわりポケット」を起動して、コンテンツを追加してください。", "確認");
                             Application.Exit();
