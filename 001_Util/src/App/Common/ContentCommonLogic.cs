@@ -1565,11 +1565,11 @@ namespace PF.Logic
                             try
                             {
                                 string query = string.Empty;
-                                string[] roomTmpPelbeniaSettingJson = tmpSqlSet.Split(':');
+                                string[] sqlParts = tmpSqlSet.Split(':');
                                 List<DbParameter> param = new List<DbParameter>();
-                                if (roomTmpPelbeniaSettingJson[1].IndexOf("digikan") > -1)
+                                if (sqlParts[1].IndexOf("digikan") > -1)
                                 {
-                                    query = roomTmpPelbeniaSettingJson[0] + ",startup_path = ?, content_open_flg = '" + 1 + "' " + roomTmpPelbeniaSettingJson[1];
+                                    query = sqlParts[0] + ",startup_path = ?, content_open_flg = '" + 1 + "' " + sqlParts[1];
                                     param.Add(new SqlParameter()
                                     {
                                         ParameterName = "startup_path",
@@ -1579,7 +1579,7 @@ namespace PF.Logic
                                 }
                                 else
                                 {
-                                    query = roomTmpPelbeniaSettingJson[0] + ",startup_path = ?, content_open_flg = '" + 1 + "' " + roomTmpPelbeniaSettingJson[1];
+                                    query = sqlParts[0] + ",startup_path = ?, content_open_flg = '" + 1 + "' " + sqlParts[1];
                                     param.Add(new SqlParameter()
                                     {
                                         ParameterName = "startup_path",
@@ -1855,12 +1855,12 @@ namespace PF.Logic
                             try
                             {
                                 string query = string.Empty;
-                                string[] roomTmpPelbeniaSettingJson = tmpSqlSet.Split(':');
+                                string[] sqlParts = tmpSqlSet.Split(':');
                                 List<DbParameter> paramList = new List<DbParameter>();
 
                                 if (tmpPelbeniaSettingJson.Length != 0)
                                 {
-                                    query = roomTmpPelbeniaSettingJson[0] + ",startup_path = ?, content_root_path = ? " + roomTmpPelbeniaSettingJson[1];
+                                    query = sqlParts[0] + ",startup_path = ?, content_root_path = ? " + sqlParts[1];
                                     paramList.Add(new SqlParameter()
                                     {
                                         ParameterName = "startup_path",
@@ -1876,17 +1876,17 @@ namespace PF.Logic
                                 }
                                 else
                                 {
-                                    int countPelbeniaSettingpath = 0;
-                                    foreach (string tmpRoomTmpPelbeniaSettingJson in roomTmpPelbeniaSettingJson)
+                                    int partIndex = 0;
+                                    foreach (string sqlPart in sqlParts)
                                     {
-                                        if (countPelbeniaSettingpath != 0 && roomTmpPelbeniaSettingJson.Length != countPelbeniaSettingpath + 1)
+                                        if (partIndex != 0 && sqlParts.Length != partIndex + 1)
                                         {
                                             query = query + ":";
                                         }
 
-                                        query = query + roomTmpPelbeniaSettingJson[countPelbeniaSettingpath];
+                                        query = query + sqlParts[partIndex];
 
-                                        countPelbeniaSettingpath++;
+                                        partIndex++;
                                     }
                                 }
 
