@@ -487,13 +487,13 @@ namespace PF.Util
 
                 List<DbParameter> pList = new List<DbParameter>();
 
-                DbParameter pInstallFlg = new SqlParameter()
+                DbParameter pContentId = new SqlParameter()
                 {
                     ParameterName = "content_id",
                     DbType = DbType.String,
                     Value = contentId
                 };
-                pList.Add(pInstallFlg);
+                pList.Add(pContentId);
 
                 string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
 
@@ -544,13 +544,13 @@ namespace PF.Util
 
                 List<DbParameter> pList = new List<DbParameter>();
 
-                DbParameter pInstallFlg = new SqlParameter()
+                DbParameter pContentId = new SqlParameter()
                 {
                     ParameterName = "content_id",
                     DbType = DbType.String,
                     Value = contentId
                 };
-                pList.Add(pInstallFlg);
+                pList.Add(pContentId);
 
                 string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
 
