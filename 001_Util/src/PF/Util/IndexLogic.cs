@@ -78,9 +78,7 @@ namespace PF.Util
                 sb.AppendLine(" ORDER BY");
                 sb.AppendLine(" rank");
 
-                string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
-
-                return result;
+                return DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
 
             }
             catch (Exception ex)
@@ -130,9 +128,7 @@ namespace PF.Util
                 };
                 pList.Add(pDisc_id);
 
-                string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
-
-                return result;
+                return DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
 
             }
             catch (Exception ex)
@@ -206,9 +202,7 @@ namespace PF.Util
                     pList.Add(pGrade);
                 }
 
-                string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
-
-                return result;
+                return DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
 
             }
             catch (Exception ex)
@@ -267,9 +261,7 @@ namespace PF.Util
                 };
                 pList.Add(pUpdate_flg);
 
-                string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
-
-                return result;
+                return DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
 
             }
             catch (Exception ex)
@@ -388,9 +380,7 @@ namespace PF.Util
                 pList.Add(pContentId);
 
 
-                string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
-
-                return result;
+                return DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
             }
             catch (Exception ex)
             {
@@ -447,9 +437,7 @@ namespace PF.Util
                 pList.Add(pInstallFlg);
 
 
-                string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
-
-                return result;
+                return DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
             }
             catch (Exception ex)
             {
@@ -495,12 +483,7 @@ namespace PF.Util
                 };
                 pList.Add(pContentId);
 
-                string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
-
-              
-
-
-                return result;
+                return DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
             }
             catch (Exception ex)
             {
@@ -554,8 +537,7 @@ namespace PF.Util
 
                 string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
 
-                List<ContentSetting> resultList = new List<ContentSetting>();
-                resultList = CommonUtil.ConvertJson2Entity<List<ContentSetting>>(result);
+                List<ContentSetting> resultList = CommonUtil.ConvertJson2Entity<List<ContentSetting>>(result);
 
                 //設定不要
                 if (resultList[0].StandardSettingFlg == "0" && resultList[0].MaterialSettingFlg == "0")
@@ -628,10 +610,7 @@ namespace PF.Util
                 };
                 pList.Add(pInstallFlg);
 
-                string result = DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
-
-
-                return result;
+                return DBUtil.ExecuteQuery(CommonUtil.GetSystemDbConnection(), sb.ToString(), pList);
             }
             catch (Exception ex)
             {
