@@ -495,7 +495,7 @@ namespace PF.Util
         /// <returns>基本設定インスタンス</returns>
         public static CommonInfo GetCommonInfo()
         {
-            CommonInfo ret = new CommonInfo();
+            CommonInfo ret;
 
             if (GetStartupMode() == 2)
             {
@@ -768,10 +768,8 @@ namespace PF.Util
             }
 
             var jsonStr = DBUtil.ExecuteQuery(GetSystemDbConnection(), sbSql.ToString(), paramList);
-            ContentSetting ret;
 
-            ret = CommonUtil.ConvertJson2EntityList<ContentSetting>(jsonStr)[0];  //JSON文字列→t_content_settingに変換
-            return ret;
+            return CommonUtil.ConvertJson2EntityList<ContentSetting>(jsonStr)[0];  //JSON文字列→t_content_settingに変換
         }
         #endregion
     
@@ -1134,9 +1132,7 @@ namespace PF.Util
 
             if (of.ShowDialog() == DialogResult.OK)
             {
-                string extractPath = string.Empty;
-
-                extractPath = System.IO.Path.Combine(GetAppDataDefaultUser(), "tmp2");
+                string extractPath = System.IO.Path.Combine(GetAppDataDefaultUser(), "tmp2");
 
                 using (ZipFile zip = ZipFile.Read(of.FileName))
                 {
