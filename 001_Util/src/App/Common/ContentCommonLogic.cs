@@ -1589,7 +1589,7 @@ namespace PF.Logic
                                 }
 
 
-                                DBUtil.ExecuteNonQuery(CommonUtil.GetSystemDbConnection(), query.ToString(), param);
+                                DBUtil.ExecuteNonQuery(CommonUtil.GetSystemDbConnection(), query, param);
                             }
                             catch (Exception)
                             {
@@ -1744,7 +1744,7 @@ namespace PF.Logic
                                     });
                                 }
 
-                                DBUtil.ExecuteNonQuery(CommonUtil.GetSystemDbConnection(), query.ToString(), paramList);
+                                DBUtil.ExecuteNonQuery(CommonUtil.GetSystemDbConnection(), query, paramList);
 
                             }
                             catch (Exception)
@@ -1890,7 +1890,7 @@ namespace PF.Logic
                                     }
                                 }
 
-                                DBUtil.ExecuteNonQuery(CommonUtil.GetSystemDbConnection(), query.ToString(), paramList);
+                                DBUtil.ExecuteNonQuery(CommonUtil.GetSystemDbConnection(), query, paramList);
                             }
                             catch (Exception)
                             {
