@@ -609,7 +609,7 @@ namespace PF.Logic
                 Value = contentId
             });
 
-            return DBUtil.ExecuteQuery(dbSystemConnection, query.ToString(), param); ;
+            return DBUtil.ExecuteQuery(dbSystemConnection, query.ToString(), param);
         }
 
 
