@@ -501,7 +501,7 @@ namespace PF.Util
             {
                 ret = new CommonInfo();
                 ret.Mode = 2;
-                ret.HistoryType = 2;
+                ret.HistoryType = (int)PFConstants.HistoryTypes.No;
                 ret.TerminalType = 1;
                 ret.DisplayUnapprovedContent = 1;
             }
