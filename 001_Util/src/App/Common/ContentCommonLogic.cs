@@ -2395,7 +2395,7 @@ namespace PF.Logic
             {
                 ParameterName = "install_flg",
                 DbType = DbType.String,
-                Value = 1
+                Value = (int)PF.Util.Common.InstallStatus.Installed
             });
 
             string data = DBUtil.ExecuteQuery(dbSystemConnection, query.ToString(), paramList);

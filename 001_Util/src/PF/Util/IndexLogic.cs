@@ -324,7 +324,7 @@ namespace PF.Util
                 {
                     ParameterName = "install_flg",
                     DbType = DbType.Int32,
-                    Value = 1
+                    Value = (int)Common.InstallStatus.Installed
                 };
                 pList.Add(pInstallFlag);
 
@@ -432,7 +432,7 @@ namespace PF.Util
                 {
                     ParameterName = "install_flg",
                     DbType = DbType.Int32,
-                    Value = 0
+                    Value = (int)Common.InstallStatus.NotInstalled
                 };
                 pList.Add(pInstallFlg);
 
@@ -606,7 +606,7 @@ namespace PF.Util
                 {
                     ParameterName = "install_flg",
                     DbType = DbType.Int32,
-                    Value = 1
+                    Value = (int)Common.InstallStatus.Installed
                 };
                 pList.Add(pInstallFlg);
 
