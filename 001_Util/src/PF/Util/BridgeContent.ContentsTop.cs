@@ -486,7 +486,7 @@ namespace PF.Util
             {
                 logger.Start();
 
-                if (2 == CommonUtil.GetStartupMode())//pcダウンロード用
+                if ((int)CommonConst.PF_Mode.PF_MODE_PC == CommonUtil.GetStartupMode())//pcダウンロード用
                 {
                     //ディスク毎にバージョン情報を取得するため、ディスクIDを取得する。
                     string discId = GetDiscId(contentId, grade);

@@ -215,7 +215,7 @@ namespace PF.Util
                 logger.Start();
 
                 // ランチャー起動時は何もしない
-                if (2 == CommonUtil.GetStartupMode())
+                if ((int)CommonConst.PF_Mode.PF_MODE_PC == CommonUtil.GetStartupMode())
                 {
                     return;
                 }

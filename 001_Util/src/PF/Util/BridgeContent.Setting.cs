@@ -74,7 +74,7 @@ namespace PF.Util
                     {
                         // コンテンツが指定している教材情報（JSON）を取得
                         string jsonMaterialInfo = ContentDetailLogic.GetSettingMaterialInfo(contentId, installNotStandardMetarials[noMaterialCount].Grade, standardId);
-                        if (CommonUtil.GetStartupMode() == 2)
+                        if (CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)
                         {
                             string gradeFromXMLString = GetContentsXmlGrade(contentId, Convert.ToString(installNotStandardMetarials[noMaterialCount].Grade));
 
@@ -1769,7 +1769,7 @@ namespace PF.Util
             {
                 logger.Start();
                 
-                if (CommonUtil.GetStartupMode() == 2 && string.IsNullOrEmpty(this.startupPath))
+                if (CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC && string.IsNullOrEmpty(this.startupPath))
                 {
                     this.startupPath = GetContentStartupPath(string.Empty, string.Empty, string.Empty, string.Empty);
                 }
