@@ -733,7 +733,7 @@ namespace PF.Util
                 //-----------------------
                 // インストール済みコンテンツ
                 //-----------------------
-                if (contentInfo.InstallFlg == 1 && !isReloadDb)
+                if (contentInfo.InstallFlg == (int)Common.InstallStatus.Installed && !isReloadDb)
                 {
                     infoDbPath = Path.Combine(contentInfo.ContentRootPath, @"Contents\SubContents", "info.db");
                 }
