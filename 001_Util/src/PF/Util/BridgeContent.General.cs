@@ -1284,7 +1284,7 @@ namespace PF.Util
             ContentDetailLogic.UpdateContentFolderSize(contentId, grade, contentInfo.ContentRootPath, true);
 
             // 配信用情報から、初期化
-            managr.DeleteVersionUpInfo(3, contentId, grade, subContentId);
+            managr.DeleteVersionUpInfo((int)VersionType.Directory, contentId, grade, subContentId);
 
             //学年が絞り込まれている場合、教材IDのクリア処理を行う
             if (!string.IsNullOrEmpty(grade))
