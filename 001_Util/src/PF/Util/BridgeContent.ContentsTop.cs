@@ -935,16 +935,14 @@ namespace PF.Util
             try
             {
                 logger.Start();
-                string imagePathAsGlobal = imagePath;
-                string transitionPathAsGlobal = transitionPath;
-                if (!(CheckContentStartupPage(transitionPathAsGlobal))) return;
-                if (!(File.Exists(imagePathAsGlobal)))
+                if (!(CheckContentStartupPage(transitionPath))) return;
+                if (!(File.Exists(imagePath)))
                 {
                     // 画像パスが存在しない場合
-                    PageTransition(transitionPathAsGlobal);
+                    PageTransition(transitionPath);
                     return;
                 }
-                WebUtil.OpenSplash(imagePathAsGlobal, transitionPathAsGlobal, isPlatform, wbb);
+                WebUtil.OpenSplash(imagePath, transitionPath, isPlatform, wbb);
             }
             catch (Exception e)
             {
@@ -1187,9 +1185,7 @@ namespace PF.Util
             try
             {
                 logger.Start();
-                var contentId = content_id;
-                var gradeAsGlobal = grade;
-            return IndexLogic.GetContentInstallationSituation(contentId, gradeAsGlobal);
+                return IndexLogic.GetContentInstallationSituation(content_id, grade);
             }
             catch (Exception e)
             {
@@ -1681,8 +1677,6 @@ namespace PF.Util
             try
             {
                 logger.Start();
-                var contentIdAsGlobal = contentId;
-                var gradeAsGlobal = grade;
                 ContentsManager cm = new ContentsManager();
                 String contentPath = cm.DstContentPath;
 
@@ -1699,7 +1693,7 @@ namespace PF.Util
                 if (di.Name == "Contents") di = di.Parent;
 
                 contentPath = di.FullName;
-                return ContentDetailLogic.UpdateStartupPath(contentIdAsGlobal, gradeAsGlobal, contentPath);
+                return ContentDetailLogic.UpdateStartupPath(contentId, grade, contentPath);
             }
             catch (Exception e)
             {
@@ -1773,10 +1767,6 @@ namespace PF.Util
             try
             {
                 logger.Start();
-                var contentIdAsGlobal = contentId;
-                var standardIdAsGlobal = standardId;
-                var gradeAsGlobal = grade;
-                var materialIdAsGlobal = materialId;
 
                 bool isSuccess = true;
                 if (CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)//pcダウンロード用
@@ -1784,7 +1774,7 @@ namespace PF.Util
                     SetContentSetting(contentId, grade, materialId, standardId);
                     return isSuccess;
                 }
-                ContentDetailLogic.UpdateStandardMaterialSetting(contentIdAsGlobal, gradeAsGlobal, standardIdAsGlobal, materialIdAsGlobal);
+                ContentDetailLogic.UpdateStandardMaterialSetting(contentId, grade, standardId, materialId);
                 return isSuccess;
             }
             catch (Exception e)
