@@ -139,9 +139,7 @@ namespace PF.Util
             {
                 logger.Start();
 
-                bool isSuccess = RunSelfAsAdmin();
-
-                return isSuccess;
+                return RunSelfAsAdmin();
             }
             catch (Exception ex)
             {

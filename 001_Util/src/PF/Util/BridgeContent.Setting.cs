@@ -482,8 +482,7 @@ namespace PF.Util
                 string directoryPath = @"Contents\conf\";
                 string ramContentsPath = GetTargetPathForROM(targetFile, contentId, null, directoryPath);
                 // 一時ファイルを出力するパスを取得
-                String appDataPath = Path.GetTempPath();
-                appDataPath = Path.Combine(CommonUtil.GetAppDataDefaultUser(), @"tmp\");
+                String appDataPath = Path.Combine(CommonUtil.GetAppDataDefaultUser(), @"tmp\");
                 string deleteFilePath = appDataPath + "noContentInstall.txt";
 
                 bool isResult = ContentDetailLogic.CheckRomInstallContent(contentId, ramContentsPath);
@@ -502,8 +501,7 @@ namespace PF.Util
                         Directory.CreateDirectory(appDataPath);
                     }
                     StreamWriter sw = new StreamWriter(deleteFilePath, false);
-                    string writeText = "1";
-                    sw.WriteLine(writeText);
+                    sw.WriteLine("1");
                     sw.Close();
                 }
                 return isResult;
