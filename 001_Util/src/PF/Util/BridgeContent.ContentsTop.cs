@@ -492,8 +492,8 @@ namespace PF.Util
                     string discId = GetDiscId(contentId, grade);
                     //binフォルダのコンテント情報
                     string conFileName = "contents.xml";
-                    string jsonPath = "Contents\\conf\\";
-                    string path = GetTargetPathForROM(conFileName, contentId, discId, jsonPath);
+                    string directoryPath = "Contents\\conf\\";
+                    string path = GetTargetPathForROM(conFileName, contentId, discId, directoryPath);
 
                     //取得したfull_nameがアクセス可能なものか確認
                     //pathの最後についているcontents.xmlを削除
@@ -662,9 +662,9 @@ namespace PF.Util
                 string discId = GetDiscId(contentId, grade);
 
                // binフォルダ内の処理
-                string jsonPath = "Contents\\conf\\";
+                string directoryPath = "Contents\\conf\\";
 
-                string path = GetTargetPathForROM(conFileName, contentId, discId, jsonPath); ;
+                string path = GetTargetPathForROM(conFileName, contentId, discId, directoryPath); ;
 
 
                 //取得したfull_nameがアクセス可能なものか確認
@@ -1042,8 +1042,8 @@ namespace PF.Util
                 //スタートアップパスを取得するため、ディスクIDを取得する。
                 string conFileName = "contents.xml";
                 string discId = GetDiscId(contentId, grade);
-                string jsonPath = "Contents\\conf\\";
-                string path = GetTargetPathForROM(conFileName, contentId, discId, jsonPath);
+                string directoryPath = "Contents\\conf\\";
+                string path = GetTargetPathForROM(conFileName, contentId, discId, directoryPath);
                 if (string.IsNullOrEmpty(path)) return string.Empty;
 
                 //取得したfull_nameがアクセス可能なものか確認
