@@ -664,7 +664,7 @@ namespace PF.Util
                // binフォルダ内の処理
                 string directoryPath = "Contents\\conf\\";
 
-                string path = GetTargetPathForROM(conFileName, contentId, discId, directoryPath); ;
+                string path = GetTargetPathForROM(conFileName, contentId, discId, directoryPath);
 
 
                 //取得したfull_nameがアクセス可能なものか確認
