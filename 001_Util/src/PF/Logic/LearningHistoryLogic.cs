@@ -1355,7 +1355,7 @@ namespace PF.Logic
                         catch (Exception) {
                             // エラーはSyncLocalToServerで出力済み。次の間隔で再び同期する
                         }
-                        System.Threading.Thread.Sleep((int)(interval * 1000));
+                        System.Threading.Thread.Sleep(interval * 1000);
                     }
                 });
             }
@@ -1378,7 +1378,7 @@ namespace PF.Logic
                 {
                     while (true)
                     {
-                        Thread.Sleep((int)(interval * 1000));
+                        Thread.Sleep(interval * 1000);
                         DeleteLocalFileExceedsCapacity();
                     }
                 });
@@ -1876,7 +1876,7 @@ namespace PF.Logic
                         {
                             // 監視を続け、次の間隔で再び確認する
                         }
-                        System.Threading.Thread.Sleep((int)(interval * 1000));
+                        System.Threading.Thread.Sleep(interval * 1000);
                     }
                 });
             }
