@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using PF.Constant;
 using PF.Model;
 using PF.OriginalException;
 using PF.Util;
@@ -35,7 +36,7 @@ namespace PF.Logic
 				logger.Start();
 
                 var commonInfo = CommonUtil.GetCommonInfo();
-                if (!isAll && commonInfo.HistoryType == 2)
+                if (!isAll && commonInfo.HistoryType == (int)PFConstants.HistoryTypes.No)
                 {
                     return String.Empty;
                 }
@@ -133,7 +134,7 @@ namespace PF.Logic
                 logger.Start();
 
                 var commonInfo = CommonUtil.GetCommonInfo();
-                if (commonInfo.HistoryType == 2)
+                if (commonInfo.HistoryType == (int)PFConstants.HistoryTypes.No)
                 {
                     return false;
                 }
@@ -223,7 +224,7 @@ namespace PF.Logic
                 logger.Start();
 
                 var commonInfo = CommonUtil.GetCommonInfo();
-                if (commonInfo.HistoryType == 2)
+                if (commonInfo.HistoryType == (int)PFConstants.HistoryTypes.No)
                 {
                     return string.Empty;
                 }
@@ -336,7 +337,7 @@ namespace PF.Logic
                 var commonInfo = CommonUtil.GetCommonInfo();
 
                 int historyFlg = 1;
-                if (commonInfo.HistoryType == 2)
+                if (commonInfo.HistoryType == (int)PFConstants.HistoryTypes.No)
                 {
                     historyFlg = 0;
                 }
@@ -874,7 +875,7 @@ namespace PF.Logic
                 var commonInfo = CommonUtil.GetCommonInfo();
 
                 int historyFlg = 1;
-                if (commonInfo.HistoryType == 2)
+                if (commonInfo.HistoryType == (int)PFConstants.HistoryTypes.No)
                 {
                     historyFlg = 0;
                 }
@@ -1412,7 +1413,7 @@ namespace PF.Logic
 
                 //ローカルDBコネクション取得
                 var commoninfo = CommonUtil.GetCommonInfo();
-                if (commoninfo.HistoryType == 2)
+                if (commoninfo.HistoryType == (int)PFConstants.HistoryTypes.No)
                 {//機能が利用不可
                     return true;
                 }
@@ -1652,7 +1653,7 @@ namespace PF.Logic
 
                 var commonInfo = CommonUtil.GetCommonInfo();
                 // 現在履歴のみを使用
-                if (commonInfo.HistoryType == 2) {
+                if (commonInfo.HistoryType == (int)PFConstants.HistoryTypes.No) {
                     return;
                 }
                 else if (1 ==  commonInfo.HistorySaveType)
