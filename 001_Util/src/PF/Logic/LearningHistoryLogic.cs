@@ -1418,7 +1418,7 @@ namespace PF.Logic
                     return true;
                 }
                 //サーバー保存設定のみ有効
-                if ( 2 != commoninfo.HistorySaveType)
+                if ( (int)PFConstants.HistorySaveTypes.Server != commoninfo.HistorySaveType)
                 {
                     return true;
                 }
@@ -1609,7 +1609,7 @@ namespace PF.Logic
                 string sysDate = CommonUtil.GetSysDateString("yyyy/MM/dd HH:mm:ss");
                 var commonInfo = CommonUtil.GetCommonInfo();
 
-                if (2 == commonInfo.HistorySaveType)
+                if ((int)PFConstants.HistorySaveTypes.Server == commonInfo.HistorySaveType)
                 {
                     return result;
                 }
@@ -1656,7 +1656,7 @@ namespace PF.Logic
                 if (commonInfo.HistoryType == (int)PFConstants.HistoryTypes.No) {
                     return;
                 }
-                else if (1 ==  commonInfo.HistorySaveType)
+                else if ((int)PFConstants.HistorySaveTypes.Local ==  commonInfo.HistorySaveType)
                 {
                     return;
                 }
@@ -1864,7 +1864,7 @@ namespace PF.Logic
                                     commonInfo = CommonUtil.GetCommonInfo();
                                 }
                                 if (commonInfo.HistoryType == 1//サーバー保存状態
-                                    && commonInfo.HistorySaveType == 2 //学習履歴を共有
+                                    && commonInfo.HistorySaveType == (int)PFConstants.HistorySaveTypes.Server //学習履歴を共有
                                     && !String.IsNullOrEmpty(GetForceLogoutInfo(contentId, commonInfo.Grade, commonInfo.Clazz, commonInfo.Number, true)))
                                 {
                                     BridgeContent.GetInstance().ExecuteForceLogoutScript();
@@ -3213,7 +3213,7 @@ namespace PF.Logic
         /// <param name="contentId"></param>
         private void SyncServerToLocal(string contentId, string grade, string clazz, string number, string studyDate, string period,string dataType, int historySaveType, string nendo)
         {
-            if (historySaveType == 2) //サーバー保存
+            if (historySaveType == (int)PFConstants.HistorySaveTypes.Server) //サーバー保存
             {
                 SyncServerToLocal(contentId, grade, clazz, number, studyDate, period, dataType, nendo);
             }
@@ -3230,7 +3230,7 @@ namespace PF.Logic
                 logger.Start();
                 var commoninfo = CommonUtil.GetCommonInfo();
 
-                if (commoninfo.HistorySaveType == 2)//サーバーか否かの判定
+                if (commoninfo.HistorySaveType == (int)PFConstants.HistorySaveTypes.Server)//サーバーか否かの判定
                 {
                     //ローカルDBコネクション取得＋「pf.db」
                     var localConn = CommonUtil.GetLocalHistoryDbConnection();
@@ -3521,7 +3521,7 @@ namespace PF.Logic
         private void DeleteHistoryFolder(CommonInfo commoninfo,string contentId)
         {
             string strFilePath = "";
-            if (commoninfo.HistorySaveType == 2)
+            if (commoninfo.HistorySaveType == (int)PFConstants.HistorySaveTypes.Server)
             {
                 //サーバー保存の場合
                 if (!string.IsNullOrEmpty(commoninfo.HistorySavePath))
