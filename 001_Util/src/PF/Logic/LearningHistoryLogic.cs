@@ -3719,7 +3719,7 @@ namespace PF.Logic
             {
                 ParameterName = "install_flg",
                 DbType = System.Data.DbType.String,
-                Value = 1
+                Value = (int)PF.Util.Common.InstallStatus.Installed
             });
             if (!string.IsNullOrEmpty(grade) && grade != "0")
             {
@@ -3775,7 +3775,7 @@ namespace PF.Logic
             {
                 ParameterName = "install_flg",
                 DbType = System.Data.DbType.String,
-                Value = 0
+                Value = (int)PF.Util.Common.InstallStatus.NotInstalled
             });
 
 
