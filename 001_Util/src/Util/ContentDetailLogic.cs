@@ -377,7 +377,7 @@ namespace PF.Util
                 //--Download Sub Contents
                 Queue<DownloadInfo> downloadInfoQueue = new Queue<DownloadInfo>();
                 DownloadInfo di = new DownloadInfo();
-                if (install_flg == 0)
+                if (install_flg == (int)Common.InstallStatus.NotInstalled)
                 {
                     //--Download off-line content zip
                     di.ContentId = contentId;
@@ -559,7 +559,7 @@ namespace PF.Util
                 ContentsManager contentsManager = new ContentsManager();
 
                 //--Download content
-                if (install_flg == 0)
+                if (install_flg == (int)Common.InstallStatus.NotInstalled)
                 {
                     contentsManager.DownloadRomContent(wbb, contentId, discId, true, queueOriginal, grade);
                 }
