@@ -1473,8 +1473,7 @@ namespace PF.Util
 
                 string cid = contentId;
                 string gradeWeb = grade;
-                ContentSetting cs = new ContentSetting();
-                cs = GetMultiInstallFlgAndDiscId(contentId, grade);
+                ContentSetting cs = GetMultiInstallFlgAndDiscId(contentId, grade);
 
                 // DB用
                 DbConnection conn;
@@ -1589,8 +1588,7 @@ namespace PF.Util
                 {
                     realPath = Directory.GetParent(realPath).FullName;
                 }
-                ContentSetting cs = new ContentSetting();
-                cs = GetMultiInstallFlgAndDiscId(cid, gradeWeb);
+                ContentSetting cs = GetMultiInstallFlgAndDiscId(cid, gradeWeb);
 
                 string contentsXmlString = Path.Combine(realPath, @"Contents\conf\", "contents.xml");
 
@@ -1712,8 +1710,7 @@ namespace PF.Util
                 string cid = contentId;
                 string gradeWeb = grade;
                 string startupPath = webStartupPath;
-                ContentSetting cs = new ContentSetting();
-                cs = GetMultiInstallFlgAndDiscId(cid, gradeWeb);
+                ContentSetting cs = GetMultiInstallFlgAndDiscId(cid, gradeWeb);
 
                 // DB用
                 DbConnection conn;
@@ -2414,8 +2411,7 @@ namespace PF.Util
 
                 //-- フォルダのサイズをバイト単位で取得
                 double toGetsize = CommonUtil.GetDirectorySize(di);
-                ContentSetting cs = new ContentSetting();
-                cs = GetMultiInstallFlgAndDiscId(cid, gradeId);
+                ContentSetting cs = GetMultiInstallFlgAndDiscId(cid, gradeId);
 
                 //-- フォルダサイズがメガバイト単位に変換
                 double MBSize = Math.Round(toGetsize / (1024 * 1024));
@@ -2642,8 +2638,7 @@ namespace PF.Util
             {
                 logger.Start();
 
-                ContentSetting cs = new ContentSetting();
-                cs = GetMultiInstallFlgAndDiscId(contentId, grade);
+                ContentSetting cs = GetMultiInstallFlgAndDiscId(contentId, grade);
 
                 DbConnection dbsys = CommonUtil.GetSystemDbConnection();
                 System.Text.StringBuilder sbQuery = new System.Text.StringBuilder();
