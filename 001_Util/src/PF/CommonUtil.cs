@@ -497,7 +497,7 @@ namespace PF.Util
         {
             CommonInfo ret;
 
-            if (GetStartupMode() == 2)
+            if (GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)
             {
                 ret = new CommonInfo();
                 ret.Mode = 2;
@@ -1011,7 +1011,7 @@ namespace PF.Util
         /// <returns></returns>
         public static bool CheckPFRegistry()
         {
-            if(CommonUtil.GetStartupMode() == 2)
+            if(CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)
             {
                 // アンインストール一覧を出力
                 String regpath_u = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
@@ -1222,7 +1222,7 @@ namespace PF.Util
         public static void CopyPFUseFile()
         {
             //ROM起動中は行わない
-            if (CommonUtil.GetStartupMode() == 2)
+            if (CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)
             {
                 return;
             }
@@ -1256,7 +1256,7 @@ namespace PF.Util
         public static void WriteAppDataPath()
         {
             //ROM起動中は行わない
-            if (CommonUtil.GetStartupMode() == 2)
+            if (CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)
             {
                 return;
             }
@@ -1346,7 +1346,7 @@ namespace PF.Util
             try
             {
                 //ROM起動時はチェックしない
-                if (GetStartupMode() == 2)
+                if (GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)
                 {
                     return true;
                 }
@@ -2851,7 +2851,7 @@ namespace PF.Util
         public static void DeleteUnnecessaryFolder()
         {
             //ROM起動中は行わない
-            if (CommonUtil.GetStartupMode() == 2)
+            if (CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)
             {
                 return;
             }

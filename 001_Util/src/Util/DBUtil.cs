@@ -65,7 +65,7 @@ namespace PF.Util
         /// <returns></returns>
         public static int ExecuteNonQuery(DbConnection conn, string sql, List<DbParameter> paramList)
         {
-            if (startupMode == 2)
+            if (startupMode == (int)CommonConst.PF_Mode.PF_MODE_PC)
             {
                 return -1;
             }

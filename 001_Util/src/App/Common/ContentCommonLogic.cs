@@ -115,7 +115,7 @@ namespace PF.Logic
         /// <returns></returns>
         public string GetContentInfo(List<ContentSetting> contentSettingStatus, String openContentId, String openGrade)
         {
-            if (2 == CommonUtil.GetStartupMode())
+            if ((int)CommonConst.PF_Mode.PF_MODE_PC == CommonUtil.GetStartupMode())
             {
                 return GetContentSettingFromMemory(contentSettingStatus, openGrade);
             }
@@ -1412,7 +1412,7 @@ namespace PF.Logic
             {
                 logger.Start();
 
-                if (CommonUtil.GetStartupMode() == 2) {
+                if (CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC) {
                     return;
                 }
 
@@ -1463,7 +1463,7 @@ namespace PF.Logic
             {
                 logger.Start();
 
-                if (CommonUtil.GetStartupMode() == 2)
+                if (CommonUtil.GetStartupMode() == (int)CommonConst.PF_Mode.PF_MODE_PC)
                 {
                     return;
                 }

@@ -1,7 +1,7 @@
 namespace PF.Model
 {
     /// <summary>
-    /// バージョン種別(t_version.type)です。サブコンテンツ(Directory)は呼出し側のリテラル 3。
+    /// バージョン種別(t_version.type)です。
     /// </summary>
     public enum VersionType
     {
