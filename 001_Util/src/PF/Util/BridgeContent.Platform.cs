@@ -311,17 +311,17 @@ namespace PF.Util
                                     tmpFilePath = fileNameForSaveImage;
                                 }
                             }
-                            bool niniworOnri = false;
+                            bool isResize = false;
                             // サイズ指定がある場合のみリサイズする
                             if (tmpFileName != "pdf")
                             {
                                 if (!string.IsNullOrEmpty(param.Width))
                                 {
-                                    niniworOnri = true;
+                                    isResize = true;
                                 }
                                 else if (!string.IsNullOrEmpty(param.Height))
                                 {
-                                    niniworOnri = true;
+                                    isResize = true;
                                 }
                             }
                             if (tmpFileName == "pdf")
@@ -367,7 +367,7 @@ namespace PF.Util
                                     xgr.DrawImage(xFrame, int.Parse(param.MarginLeft), int.Parse(param.MarginTop), page.Width, page.Height);
                                 }
                             }
-                            else if (niniworOnri == true)
+                            else if (isResize == true)
                             {
                                 var img = CommonUtil.Base64StringToBitmap(base64StringBuild.ToString());
                                 double wd = 0;
