@@ -94,11 +94,11 @@ namespace PF.Util
                     try
                     {
                         // 画像データを退避して，コンテンツ画面のデータは削除
-                        var imageDataUris1 = (object[])jsHelper.GetVariable("dorsalioImageDataUris");
+                        var imageDataUriObjects = (object[])jsHelper.GetVariable("dorsalioImageDataUris");
                         jsHelper.SetVariable("dorsalioImageDataUris", "");
 
                         // 画像データをコンテンツからコピー
-                        List<string> imageDataUris = (from string imageDataUri in imageDataUris1 select imageDataUri).ToList();
+                        List<string> imageDataUris = (from string imageDataUri in imageDataUriObjects select imageDataUri).ToList();
 
                         // ガベージ・コレクションを呼び出す
                         System.GC.Collect();
