@@ -677,9 +677,9 @@ namespace PF.CustomControl {
             bool isEnabledPageDown = true;
             int currentPage;
 
-            var pageNumButVal = this.GetPageCountFromDisplayText();
+            var pageNum = this.GetPageCountFromDisplayText();
 
-            if (int.TryParse(pageNumButVal, out currentPage)) {
+            if (int.TryParse(pageNum, out currentPage)) {
                 if (this.totalPageCount == 1) {
                     // 判定順に注意。
                     isEnabledPageUp = false;
