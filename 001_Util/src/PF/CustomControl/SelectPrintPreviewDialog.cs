@@ -107,10 +107,10 @@ namespace PF.CustomControl {
                     pageSettings.Color = false;
                 }
 
-                var result = cbSize.SelectedItem.ToString();
+                var paperSizeName = cbSize.SelectedItem.ToString();
                 foreach(PaperSize paperSize in printerSettings.PaperSizes) {
                     var isFound = false;
-                    switch(result) {
+                    switch(paperSizeName) {
                         case "A4":
                             if(paperSize.Kind != PaperKind.A4) continue;
 
@@ -176,10 +176,10 @@ namespace PF.CustomControl {
                 pageSettings.Color = false;
             }
 
-            var result = cbSize.SelectedItem.ToString();
+            var paperSizeName = cbSize.SelectedItem.ToString();
             foreach(PaperSize paperSize in printerSettings.PaperSizes) {
                 var isFound = false;
-                switch(result) {
+                switch(paperSizeName) {
                     case "A4":
                         if(paperSize.Kind != PaperKind.A4) continue;
 
