@@ -385,7 +385,7 @@ namespace PF.CustomControl {
             // 印刷関連設定部分
             panelControl.Anchor = AnchorStyles.None;
             operationArea.Width = (int) Math.Round(OperationAreaWidth * screenMagnification, MidpointRounding.AwayFromZero);
-            panelControl.Size = new Size(width - (operationArea.Width + 4), height - 8);
+            panelControl.Size = new Size(width - (operationArea.Width + PreviewControlMargin), height - 8);
             panelControl.Location = new Point(operationArea.Width + 1, 4);
             panelControl.AutoSize = true;
             panelControl.BackColor = ColorTranslator.FromHtml("#4D4D4D");
