@@ -758,7 +758,7 @@ namespace PF.Util
         {
             CommonInfo info = CommonUtil.GetCommonInfo();
 
-            if (info.HistoryType == 1 && info.HistorySaveType == 1)
+            if (info.HistoryType == 1 && info.HistorySaveType == (int)PFConstants.HistorySaveTypes.Local)
             {
                 return;
             }
