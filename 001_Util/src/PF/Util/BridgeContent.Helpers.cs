@@ -633,14 +633,12 @@ namespace PF.Util
                 }
             }
             var builder = new System.Text.StringBuilder();
-            var tmpStr = string.Empty;
 
             if (args != null)
             {
                 foreach (var str in args.Split(' '))
                 {
-                    tmpStr = str;
-                    builder.Append(tmpStr);
+                    builder.Append(str);
                     builder.Append(" ");
                 }
             }
