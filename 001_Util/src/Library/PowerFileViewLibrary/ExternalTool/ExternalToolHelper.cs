@@ -75,7 +75,6 @@ namespace PF.ExternalTool
             Point p;
 
             var pointList = new List<Point>();
-            var strokeDetais = new List<HandsStroke>();
             foreach (var strokeStr in strokes.Split(']'))
             {
                 if (string.IsNullOrEmpty(strokeStr))
@@ -142,11 +141,8 @@ namespace PF.ExternalTool
         /// <returns>変換文字</returns>
         public string MathExpressionRecongnition(string strokes)
         {
-            var result = string.Empty;
-
             Point p;
             var pointList = new List<Point>();
-            var strokeDetais = new List<HandsStroke>();
             int strokeNum = 0;
             foreach (var strokeStr in strokes.Split(']'))
             {
@@ -278,8 +274,6 @@ namespace PF.ExternalTool
         /// <returns>判定結果json文字列</returns>
         public string CleanJudgmentRealTimeCheck(int checkMode, string strokes = null)
         {
-            var resultStr = string.Empty;
-
             var resultObj = new CleanJudgmentResult();
             try
             {
@@ -367,7 +361,6 @@ namespace PF.ExternalTool
         /// <returns>クリーン判定チェック結果Json文字列</returns>
         public string CleanJudgmentCheck()
         {
-            var resultStr = string.Empty;
             var resultObj = new CleanJudgmentResult();
             try
             {
