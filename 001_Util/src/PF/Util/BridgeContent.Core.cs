@@ -150,7 +150,7 @@ namespace PF.Util
         /// <summary>
         /// 朗読処理
         /// </summary>
-        private SpeechSynthesizerLogic SpeechSynthesizerLogic = new SpeechSynthesizerLogic();
+        private SpeechSynthesizerLogic speechSynthesizerLogic = new SpeechSynthesizerLogic();
 
         #endregion
 
@@ -261,7 +261,7 @@ namespace PF.Util
                 logger.Start();
 
                 learningHistoryLogic.StopSyncLocalToServer();
-                SpeechSynthesizerLogic.CancelSpeaking();
+                speechSynthesizerLogic.CancelSpeaking();
 
                 if (this.userConn != null)
                 {

@@ -264,7 +264,7 @@ namespace PF.Util
             try
             {
                 logger.Start();
-                SpeechSynthesizerLogic.ReadingBook(ssml, rate, wbb);
+                speechSynthesizerLogic.ReadingBook(ssml, rate, wbb);
             }
             catch (Exception e)
             {
@@ -282,7 +282,7 @@ namespace PF.Util
             try
             {
                 logger.Start();
-                SpeechSynthesizerLogic.PauseReading();
+                speechSynthesizerLogic.PauseReading();
             }
             catch (Exception e)
             {
@@ -300,7 +300,7 @@ namespace PF.Util
             try
             {
                 logger.Start();
-                SpeechSynthesizerLogic.CancelSpeaking();
+                speechSynthesizerLogic.CancelSpeaking();
             }
             catch (Exception e)
             {
@@ -337,7 +337,7 @@ namespace PF.Util
             try
             {
                 logger.Start();
-                SpeechSynthesizerLogic.changePlaySpeed(ssml, rate, wbb);
+                speechSynthesizerLogic.changePlaySpeed(ssml, rate, wbb);
             }
             catch (Exception e)
             {
