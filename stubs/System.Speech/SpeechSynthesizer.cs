@@ -66,7 +66,7 @@ namespace System.Speech.Synthesis
     /// <summary>
     /// 音声合成器です(音声出力なし)。
     /// </summary>
-    public sealed class SpeechSynthesizer
+    public sealed class SpeechSynthesizer : IDisposable
     {
         /// <summary>
         /// 標準速度(Rate 0)での 1 文字あたりの時間(ミリ秒)です。
@@ -184,6 +184,14 @@ namespace System.Speech.Synthesis
                 State = paused ? SynthesizerState.Paused : SynthesizerState.Ready;
                 Monitor.PulseAll(sync);
             }
+        }
+
+        /// <summary>
+        /// 破棄します(読み上げ中のものは取り消す)。
+        /// </summary>
+        public void Dispose()
+        {
+            SpeakAsyncCancelAll();
         }
 
         /// <summary>

@@ -847,13 +847,13 @@ namespace PF.Util
         /// <returns>レジストリ値</returns>
         public static string GetRegistryKey(RegistryKey key, string subKey, string name)
         {
-            key = key.OpenSubKey(subKey);
-            if (key == null)
+            using RegistryKey openedKey = key.OpenSubKey(subKey);
+            if (openedKey == null)
             {
                 return string.Empty;
             }
 
-            return key.GetValue(name, string.Empty).ToString();
+            return openedKey.GetValue(name, string.Empty).ToString();
         }
         #endregion
 
@@ -966,7 +966,7 @@ namespace PF.Util
 
             // ロム起動（オンライン）の場合は、WebStartupPathを取得して、romOnlineInstall.txtに出力する。
             string diskId = diskArray[0];
-            StreamWriter m_sw2 = new StreamWriter(tmppath + "romOnlineInstall.txt", false, Encoding.GetEncoding("shift_jis"));
+            using StreamWriter m_sw2 = new StreamWriter(tmppath + "romOnlineInstall.txt", false, Encoding.GetEncoding("shift_jis"));
             List<ContentSetting> contentArray = CommonUtil.ConvertJson2Entity<List<ContentSetting>>(IndexLogic.GetContentInfoForDiscId(diskId));
             m_sw2.WriteLine(String.Format(contentArray[0].WebStartupPath));
             m_sw2.Close();
@@ -976,7 +976,7 @@ namespace PF.Util
             {
                 string diskId2 = diskArray[1];
 
-                StreamWriter m_sw3 = new StreamWriter(tmppath + "romOnlineInstall2.txt", false, Encoding.GetEncoding("shift_jis"));
+                using StreamWriter m_sw3 = new StreamWriter(tmppath + "romOnlineInstall2.txt", false, Encoding.GetEncoding("shift_jis"));
                 List<ContentSetting> contentArray2 = CommonUtil.ConvertJson2Entity<List<ContentSetting>>(IndexLogic.GetContentInfoForDiscId(diskId2));
                 m_sw3.WriteLine(String.Format(contentArray2[0].WebStartupPath));
                 m_sw3.Close();
@@ -1016,12 +1016,12 @@ namespace PF.Util
                 // アンインストール一覧を出力
                 String regpath_u = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
                 String appname = "ひまわりポケット";
-                RegistryKey regkey = Registry.LocalMachine.OpenSubKey(regpath_u, false);
+                using RegistryKey regkey = Registry.LocalMachine.OpenSubKey(regpath_u, false);
                 if(regkey != null)
                 {
                     foreach (String name in regkey.GetSubKeyNames())
                     {
-                        RegistryKey subKey = Registry.LocalMachine.OpenSubKey(regpath_u+"\\"+name, false);
+                        using RegistryKey subKey = Registry.LocalMachine.OpenSubKey(regpath_u+"\\"+name, false);
                         if (subKey.GetValue("DisplayName") != null && subKey.GetValue("DisplayName").ToString() == appname)
                         {
                             MessageBox.Show("前年度版のひまわりポケットがインストールされている場合は、オンラインで年度更新していただくか，前年度版のひまわりポケットを削除してから，再度ROMからの起動をお試しください。" + Environment.NewLine + "当年度のひまわりポケットをインストールしている場合は、インストール済みの「ひまわりポケット」を起動して、コンテンツを追加してください。", "確認");
@@ -1118,7 +1118,7 @@ namespace PF.Util
             if (String.IsNullOrEmpty(param.FileName)) { param.FileName = "data.txt"; }
 
             //ファイルを開くダイアログを指定して読み込むファイルを選択する。
-            OpenFileDialog of = new OpenFileDialog();
+            using OpenFileDialog of = new OpenFileDialog();
             //初期ファイル名を指定する
             of.FileName = "";
             //ダイアログのフィルタを設定する
@@ -2089,6 +2089,7 @@ namespace PF.Util
             System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(newImg);
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
             g.DrawImage(image, 0, 0, newImg.Width, newImg.Height);
+            g.Dispose();
 
             return newImg;
         }
@@ -2173,13 +2174,16 @@ namespace PF.Util
                 double imageWidth, imageHeight;
                 double.TryParse(width, out imageWidth);
                 double.TryParse(height, out imageHeight);
-                bmpInsertKoushi = CommonUtil.ResizeImage(bmpInsertKoushi, imageWidth, imageHeight);
+                Bitmap resizedBitmap = CommonUtil.ResizeImage(bmpInsertKoushi, imageWidth, imageHeight);
+                bmpInsertKoushi.Dispose();
+                bmpInsertKoushi = resizedBitmap;
             }
 
 
 
             //保存
             bmpInsertKoushi.Save(strSaveFilePath, ImageFormat.Jpeg);
+            bmpInsertKoushi.Dispose();
 
             ret = strSaveFilePath;
 
@@ -2622,7 +2626,7 @@ namespace PF.Util
                         break;
                 }
 
-                ZipFile zip = new ZipFile();
+                using ZipFile zip = new ZipFile();
 
                 //日本語ファイル名が文字化けしないように
 

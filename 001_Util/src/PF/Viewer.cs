@@ -82,9 +82,9 @@ namespace PF
                     // １秒待ってから表示する
                     Thread.Sleep(1000);
 
-                    onlineLoadingDialg.ShowDialog(); //ここからはダイアログが閉じられるまで制御が戻らない
                     onlineLoadingDialg.Refresh();
                     onlineLoadingDialg.TopMost = true;
+                    onlineLoadingDialg.ShowDialog(); //ここからはダイアログが閉じられるまで制御が戻らない
                 });
             }
         }

@@ -107,7 +107,7 @@ namespace PF.Util
                 sbQuery.AppendLine(" AND");
                 sbQuery.AppendLine(" detail_display_flg = 1");
                 sbQuery.AppendLine(" AND");
-                sbQuery.AppendLine(" (material_image_path IS NOT NULL OR NOT material_image_path = ?)");
+                sbQuery.AppendLine(" (material_image_path IS NOT NULL AND NOT material_image_path = ?)");
                 sbQuery.AppendLine(" ORDER BY rank asc");
 
                 // SQLパラメータ情報格納用

@@ -33,6 +33,11 @@ namespace PF.Util
         /// </summary>
         private bool isPolling;
 
+        /// <summary>
+        /// 実行中のポーリングループの世代(停止後すぐに開始されたとき、古いループを終わらせる)
+        /// </summary>
+        private int pollingGeneration;
+
         private bool isScaning;
 
         /// <summary>
@@ -90,15 +95,22 @@ namespace PF.Util
         /// </summary>
         private void DoPolling(Action<Object> callback)
         {
+            int generation = ++this.pollingGeneration;
             Task.Factory.StartNew(() =>
             {
-                while (this.isPolling)
+                while (this.isPolling && generation == this.pollingGeneration)
                 {
-                    Task.Factory.StartNew(() => DoScanContent())
-                        .ContinueWith(t =>
-                        {
-                            callback.BeginInvoke(t.Result, null, null);
-                        });
+                    // 前回のスキャンが終わっていなければ重ねて始めない
+                    if (!this.isScaning)
+                    {
+                        this.isScaning = true;
+                        Task.Factory.StartNew(() => DoScanContent())
+                            .ContinueWith(t =>
+                            {
+                                this.isScaning = false;
+                                callback.BeginInvoke(t.Result, null, null);
+                            });
+                    }
 
                     //コンテンツスキャン間隔の分スリープする
                     Thread.Sleep(CommonUtil.GetPlatformSetting().ContentScanInterval);

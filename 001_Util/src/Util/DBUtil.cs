@@ -95,13 +95,16 @@ namespace PF.Util
                 continue;
             }
 
-            // いわゆるロック中DBアクセス処理
-            int nonqueryCnt = DBUtil.ExecuteNonQuery(conn, sql.ToString(), paramList);
-
-            //  ロックファイル削除
-            CommonUtil.deleteLockFile(com.HistorySavePath, com.HistorySaveType);
-
-            return nonqueryCnt;
+            try
+            {
+                // いわゆるロック中DBアクセス処理
+                return DBUtil.ExecuteNonQuery(conn, sql.ToString(), paramList);
+            }
+            finally
+            {
+                //  ロックファイル削除
+                CommonUtil.deleteLockFile(com.HistorySavePath, com.HistorySaveType);
+            }
         }
 
         /// <summary>

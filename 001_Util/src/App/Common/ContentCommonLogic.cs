@@ -1025,11 +1025,17 @@ namespace PF.Logic
                 default:
                     throw new ArgumentException();
             }
-            foreach (VersionInfo info in findVersionInfoList)
+            try
             {
-                InsertVersionUpInfo(conn, info);
+                foreach (VersionInfo info in findVersionInfoList)
+                {
+                    InsertVersionUpInfo(conn, info);
+                }
             }
-            DBUtil.CloseDb(conn);
+            finally
+            {
+                DBUtil.CloseDb(conn);
+            }
             return 0;
         }
 

@@ -710,7 +710,9 @@ namespace PF.CustomControl {
             if (isEnabled) {
                 if (pb.Enabled == false) {
                     pb.Enabled = true;
+                    Image oldImage = pb.Image;
                     pb.Image = this.GetImageFromFileByResolution(fileName);
+                    oldImage.Dispose();
                 }
             }
             else {
@@ -720,7 +722,9 @@ namespace PF.CustomControl {
                             string disableFileName = Path.GetFileNameWithoutExtension(fileName) + "_disable" + Path.GetExtension(fileName);
             
                             pb.Enabled = false;
+                            Image oldImage = pb.Image;
                             pb.Image = this.GetImageFromFileByResolution(disableFileName);
+                            oldImage.Dispose();
                         },
                         System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
             }
@@ -783,7 +787,9 @@ namespace PF.CustomControl {
             }
 
             // 押された時は_pressed
+            Image oldImage = pb.Image;
             pb.Image = GetImageFromFileByResolution(fileName, isPress);
+            oldImage.Dispose();
         }
 
         /// <summary>

@@ -2841,6 +2841,7 @@ namespace PF.Logic
             catch (Exception)
             {
                 transaction.Rollback();
+                throw;
             }
         }
         /// <summary>

@@ -28,7 +28,7 @@ namespace PF.Util
             string himapokeLabel = "ひまわりポケット";
 
             // 必要なら、RegistryKey.OpenSubKeyメソッドの第2引数をtureにして、書き込み可能で開く
-            Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registRoot, false);
+            using Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registRoot, false);
 
             // HKEY_LOCAL_MACHINEキーが見つかったか調べる
             if (rk != null)
@@ -37,7 +37,7 @@ namespace PF.Util
                foreach (string subKeyName in rk.GetSubKeyNames())
                {
                   // サブキーを開く
-                  Microsoft.Win32.RegistryKey rkSub = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registRoot + "\\" + subKeyName, false);
+                  using Microsoft.Win32.RegistryKey rkSub = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registRoot + "\\" + subKeyName, false);
 
                   // 値が取得できるか調べる
                   if (rkSub.GetValue("DisplayName") != null && rkSub.GetValue("DisplayName").ToString().Equals(himapokeLabel))
@@ -82,7 +82,7 @@ namespace PF.Util
             string himapokeLabel = "ひまわりポケット";
 
             // 必要なら、RegistryKey.OpenSubKeyメソッドの第2引数をtureにして、書き込み可能で開く
-            Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registRoot, false);
+            using Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registRoot, false);
 
             // HKEY_LOCAL_MACHINEキーが見つかったか調べる
             if (rk == null) { return true; }
@@ -90,7 +90,7 @@ namespace PF.Util
             foreach (string subKeyName in rk.GetSubKeyNames())
             {
                // サブキーを開く
-               Microsoft.Win32.RegistryKey rkSub = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registRoot + "\\" + subKeyName, false);
+               using Microsoft.Win32.RegistryKey rkSub = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registRoot + "\\" + subKeyName, false);
 
                // 値の定義チェック              
                string productName = string.Empty;
@@ -137,7 +137,7 @@ namespace PF.Util
          }
          catch (Exception ex)
          {
-            return true;
+            return false;
          }
          finally
          {
@@ -441,11 +441,14 @@ namespace PF.Util
         dbParameter.Add(new System.Data.SqlClient.SqlParameter() { ParameterName = "content_id", DbType = System.Data.DbType.String, Value = contentId });
 
         System.Data.Common.DbConnection conn = CommonUtil.GetLocalCameraDbConnection();
-        string result = DBUtil.ExecuteQuery(conn, query.ToString(), dbParameter);
-
-        DBUtil.CloseDb(conn);
-
-        return result;
+        try
+        {
+          return DBUtil.ExecuteQuery(conn, query.ToString(), dbParameter);
+        }
+        finally
+        {
+          DBUtil.CloseDb(conn);
+        }
       }
       catch (Exception e)
       {
@@ -528,11 +531,14 @@ namespace PF.Util
         }
 
         System.Data.Common.DbConnection conn = CommonUtil.GetLocalCameraDbConnection();
-        string result = DBUtil.ExecuteQuery(conn, query.ToString(), dbParameter);
-
-        DBUtil.CloseDb(conn);
-
-        return result;
+        try
+        {
+          return DBUtil.ExecuteQuery(conn, query.ToString(), dbParameter);
+        }
+        finally
+        {
+          DBUtil.CloseDb(conn);
+        }
       }
       catch (Exception e)
       {

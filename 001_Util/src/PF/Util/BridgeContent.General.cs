@@ -1011,7 +1011,7 @@ namespace PF.Util
                                             subContentList.Append(",");
                                         }
 
-                                        subContentList.AppendFormat(@"""{0}"":""{1}""", item.Key, item.Value);
+                                        subContentList.AppendFormat("{0}:{1}", JsonConvert.ToString(item.Key), JsonConvert.ToString(item.Value));
                                         i++;
                                     }
 

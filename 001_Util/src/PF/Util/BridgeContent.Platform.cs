@@ -361,6 +361,7 @@ namespace PF.Util
                                 var img = Image.FromStream(new MemoryStream(imageData, 0, imageData.Length), true);
                                 var imgStream = new MemoryStream();
                                 img.Save(imgStream, ImageFormat.Png);
+                                img.Dispose();
                                 var xFrame = PdfSharp.Drawing.XImage.FromStream(imgStream);
                                 using (var xgr = PdfSharp.Drawing.XGraphics.FromPdfPage(page))
                                 {
@@ -374,7 +375,11 @@ namespace PF.Util
                                 double.TryParse(param.Width, out wd);
                                 double hg = 0;
                                 double.TryParse(param.Height, out hg);
-                                CommonUtil.ResizeImage(img, wd, hg).Save(tmpFilePath, format);
+                                using (var resizedImg = CommonUtil.ResizeImage(img, wd, hg))
+                                {
+                                    resizedImg.Save(tmpFilePath, format);
+                                }
+                                img.Dispose();
                             }
                             else
                             {
@@ -1734,16 +1739,15 @@ namespace PF.Util
                 // ログ出力
                 this.logger.Start();
 
-                RegistryKey regKey;
                 string registryKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
                 string targetSubKey = "ひまわりポケット";
 
-                regKey = Registry.LocalMachine.OpenSubKey(registryKeyPath, false);
+                using RegistryKey regKey = Registry.LocalMachine.OpenSubKey(registryKeyPath, false);
                 if (regKey != null)
                 {
                     foreach (string subKey in regKey.GetSubKeyNames())
                     {
-                        RegistryKey sReg = Registry.LocalMachine.OpenSubKey(registryKeyPath + "\\" + subKey, false);
+                        using RegistryKey sReg = Registry.LocalMachine.OpenSubKey(registryKeyPath + "\\" + subKey, false);
                         if (sReg.GetValue("DisplayName") != null && sReg.GetValue("DisplayName").ToString() == targetSubKey)
                         {
                             return sReg.GetValue("DisplayVersion").ToString();
@@ -1779,11 +1783,10 @@ namespace PF.Util
 
                 var appDataSavePath = CommonUtil.GetPlatformSetting(false).AppDataSavePath;
 
-                RegistryKey regKey;
                 string registryKeyPath = @"SOFTWARE\Classes\Installer\Products";
                 string productName = "ひまわりポケット"; //製品名
 
-                regKey = Registry.LocalMachine.OpenSubKey(registryKeyPath, false);
+                using RegistryKey regKey = Registry.LocalMachine.OpenSubKey(registryKeyPath, false);
                 if (regKey == null)
                 {
                     // Registoryにキーがなかったら、プロダクト名=ひまわりポケットに紐づくキーがないんだなと判断する。
@@ -1792,7 +1795,7 @@ namespace PF.Util
 
                 foreach (string subKey in regKey.GetSubKeyNames())
                 {
-                    RegistryKey sReg = Registry.LocalMachine.OpenSubKey(registryKeyPath + @"\" + subKey, false);
+                    using RegistryKey sReg = Registry.LocalMachine.OpenSubKey(registryKeyPath + @"\" + subKey, false);
                     var key = string.Empty;
                     var value = string.Empty;
                     try

@@ -400,14 +400,14 @@ namespace PF.Util
 
                 const string CURRENT_KEY = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
                 string name = "ひまわりポケット";
-                RegistryKey regkey = Registry.LocalMachine.OpenSubKey(CURRENT_KEY, false);
+                using RegistryKey regkey = Registry.LocalMachine.OpenSubKey(CURRENT_KEY, false);
                 if (regkey != null)
                 {
                     // キー一覧を取得
                     foreach (string keyname in regkey.GetSubKeyNames())
                     {
                         // 各キーをオープン
-                        RegistryKey key = Registry.LocalMachine.OpenSubKey(CURRENT_KEY + @"\" + keyname, false);
+                        using RegistryKey key = Registry.LocalMachine.OpenSubKey(CURRENT_KEY + @"\" + keyname, false);
                         // DisplayName値を取得
                         if (key.GetValue("DisplayName") != null && key.GetValue("DisplayName").ToString().Equals(name))
                         {
@@ -1563,7 +1563,7 @@ namespace PF.Util
                 }
                 else
                 {
-                    var proc = new Process
+                    using var proc = new Process
                     {
                         // path は引数扱いとして渡すので””で囲む必要はない
                         StartInfo = new ProcessStartInfo(CommonUtil.GetFullPathForPF(@"..\..\ExExe\GetVers.exe"), path)

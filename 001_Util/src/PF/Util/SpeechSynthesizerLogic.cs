@@ -96,6 +96,7 @@ namespace PF.Util
             //SpeechSynthesizer クラスのインスタンスを再作成する
             readingSettingFlg = false;
             synth.SpeakAsyncCancelAll();
+            synth.Dispose();
             synth = new SpeechSynthesizer();
         }
 
@@ -152,6 +153,7 @@ namespace PF.Util
             var state = synth.State.ToString();
 
             synth.SpeakAsyncCancelAll();
+            synth.Dispose();
             synth = new SpeechSynthesizer();
             synth.Rate = rate;
             synth.BookmarkReached -= bookmarkReach;
