@@ -53,8 +53,7 @@ namespace TorneTec.Model
         public static bool CloseDb(DbConnection conn)
         {
             var dba = SQLiteAccessor.GetInstance();
-            dba.CloseDb(conn);
-            return true;
+            return dba.CloseDb(conn);
         }
 
         /// <summary>

@@ -62,6 +62,7 @@ namespace TorneTec.ViewModel
 
         private void Close(IViewServiceProvider provider)
         {
+            this._model.PropertyChanged -= Model_PropertyChanged;
             var service = provider.Get<IWindowActionService>();
             service.Close();
         }

@@ -184,6 +184,7 @@ namespace TorneTec.View.Components {
         /// クローズボタンを押した時に呼び出され、プレビューを閉じる
         /// </summary>
         private void Close() {
+            _timer.Stop();
             PreviewElement.Stop();
             this.IsPlaying = false;
             this.SetIsPreviewing(false);
@@ -215,7 +216,7 @@ namespace TorneTec.View.Components {
             this.MediaSlider.Value = this.PreviewElement.Position.TotalSeconds;
             this._isTimerUpdating = false;
 
-            if (BindingOperations.IsDataBound(this, IsPreviewingProperty))
+            if (BindingOperations.IsDataBound(this, PositionProperty))
                 this.SetCurrentValue(PositionProperty, this.PreviewElement.Position);
         }
 
