@@ -359,16 +359,15 @@ namespace PF.Util
         /// <returns></returns>
         public static List<VersionInfo> GetVersionInfoFromUpdater(string pfPath)
         {
+            DbConnection connVersion = DBUtil.OpenDb(CommonUtil.GetFullPathForPF("..\\..\\Database\\kbnVersion.db"));
             try
             {
-                DbConnection connVersion = DBUtil.OpenDb(CommonUtil.GetFullPathForPF("..\\..\\Database\\kbnVersion.db"));
                 List<VersionInfo> versionInfoLst = GetVersionInfoFromDB(connVersion, pfPath);
-                DBUtil.CloseDb(connVersion);
                 return versionInfoLst;
             }
-            catch (Exception)
+            finally
             {
-                return new List<VersionInfo>();
+                DBUtil.CloseDb(connVersion);
             }
         }
 
