@@ -113,6 +113,7 @@ namespace StrokeOrderCheck
                     tehon_characters.Add(readline_buffer[1]);
                 }
             }
+            file_stream.Close();
         }
 
         public void Set(int num)
@@ -529,7 +530,7 @@ namespace StrokeOrderCheck
                 s = point_index[i];
                 t = point_index[i + 1];
 
-                for (int j = point_index[i] + 1; j < point_index[i + 1] - 1; j++)
+                for (int j = point_index[i] + 1; j < point_index[i + 1]; j++)
                 {
                     dis = GetDistance(stroke_points[s], stroke_points[t], stroke_points[j]);
                     if (maxDis < dis)
@@ -723,6 +724,16 @@ namespace StrokeOrderCheck
             Point p2 = points[1];
 
             Rectangle combined_rect = GetRectangle(p1, p2);
+
+            if (combined_rect.Width == 0)
+            {
+                combined_rect.Width = 1;
+            }
+
+            if (combined_rect.Height == 0)
+            {
+                combined_rect.Height = 1;
+            }
 
             if (points.Count % 2 == 1)
             {
