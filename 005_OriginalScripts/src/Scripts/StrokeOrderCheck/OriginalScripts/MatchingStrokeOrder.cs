@@ -700,8 +700,9 @@ namespace StrokeOrderCheck
 
             left = Math.Min(p1.X, p2.X);
             top = Math.Min(p1.Y, p2.Y);
-            width = Math.Abs(p1.X - p2.X);
-            height = Math.Abs(p1.Y - p2.Y);
+            // 幅・高さが0の矩形はCombineRectanglesで無いものとされるため、最小1とする
+            width = Math.Max(Math.Abs(p1.X - p2.X), 1);
+            height = Math.Max(Math.Abs(p1.Y - p2.Y), 1);
 
             Rectangle result_rect = new Rectangle(left, top, width, height);
 
@@ -725,16 +726,6 @@ namespace StrokeOrderCheck
 
             Rectangle combined_rect = GetRectangle(p1, p2);
 
-            if (combined_rect.Width == 0)
-            {
-                combined_rect.Width = 1;
-            }
-
-            if (combined_rect.Height == 0)
-            {
-                combined_rect.Height = 1;
-            }
-
             if (points.Count % 2 == 1)
             {
                 points.Add(points[points.Count - 2]);
@@ -746,16 +737,6 @@ namespace StrokeOrderCheck
                     p2 = points[i + 1];
 
                     Rectangle temp_rect = GetRectangle(p1, p2);
-
-                    if (temp_rect.Width == 0)
-                    {
-                        temp_rect.Width = 1;
-                    }
-
-                    if (temp_rect.Height == 0)
-                    {
-                        temp_rect.Height = 1;
-                    }
 
                     combined_rect = CombineRectangles(combined_rect, temp_rect);
                 }
