@@ -127,6 +127,7 @@ namespace HimaPoke.Tests
 
             var info = new ProcessStartInfo("mono", "\"" + pf.PathOf("bin", "viewer", "PF.exe") + "\"") { UseShellExecute = false, WorkingDirectory = pf.PathOf("bin", "viewer") };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["MONO_MANAGED_WATCHER"] = "disabled";
             using (Process viewer = Process.Start(info))
             {
                 try

@@ -22,6 +22,7 @@ namespace HimaPoke.Tests
                 UseShellExecute = false,
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            info.EnvironmentVariables["MONO_MANAGED_WATCHER"] = "disabled";
             using (Process process = Process.Start(info))
             {
                 process.WaitForExit();
